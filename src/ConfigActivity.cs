@@ -67,7 +67,7 @@ namespace ClockMaker
         // Location text captured from the field before the field is cleared; LocationSelected
         // reads it.
         private string _strLocation;
-        const string StrAutoCompleteGoogleApi = "https://maps.googleapis.com/maps/api/place/autocomplete/json?input=";
+        static readonly string StrAutoCompleteGoogleApi = (System.Environment.GetEnvironmentVariable("CLOCKMAKER_PLACES_URL") ?? "https://maps.googleapis.com") + "/maps/api/place/autocomplete/json?input=";
         // Last weather response parsed by LocationSelected. Being static, it outlives this
         // activity instance, which lets a later InitializeControl prefill the labels.
         public static WeatherClass ObjYahooWeatherClass;
@@ -86,8 +86,8 @@ namespace ClockMaker
         // is why the lifecycle handlers check it before use.
         Pannel _pannel = null;
 
-        const string StrYahooApi =
-            "https://query.yahooapis.com/v1/public/yql?q=select * from weather.forecast where woeid in (select woeid from geo.places(1) where text='{0}') and u='c'&format=json";
+        static readonly string StrYahooApi =
+            (System.Environment.GetEnvironmentVariable("CLOCKMAKER_WEATHER_URL") ?? "https://query.yahooapis.com") + "/v1/public/yql?q=select * from weather.forecast where woeid in (select woeid from geo.places(1) where text='{0}') and u='c'&format=json";
 
         // Widget bounds on screen, taken from the intent's SourceBounds. That value may be null
         // and replaces this initial empty Rect. ok_Click uses Left and Top to turn screen
@@ -158,11 +158,11 @@ namespace ClockMaker
                 {
                     // Nothing is placed, so the panel's WidgetText and CanEdit are stored, the
                     // widget is redrawn, and the activity closes with Canceled.
-                    ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr,
+                    ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref,
                         FileCreationMode.Private);
                     ISharedPreferencesEditor editor = sp.Edit();
-                    editor.PutString(MainActivity.PrefWidgetText + _widgetId, _pannel.WidgetText);
-                    editor.PutBoolean(MainActivity.PrefWidgetCanEdit + _widgetId, _pannel.CanEdit);
+                    editor.PutString(MyWidget.WidgetText + _widgetId, _pannel.WidgetText);
+                    editor.PutBoolean(MyWidget.WidgetCanEdit + _widgetId, _pannel.CanEdit);
                     editor.Commit();
 
                     AppWidgetManager appWidgetMan = AppWidgetManager.GetInstance(this);
@@ -183,11 +183,11 @@ namespace ClockMaker
         // and finishes with Canceled, so the edits on screen are not written.
         void HandlePositiveButtonClick(object sender, EventArgs e)
         {
-            ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr, FileCreationMode.Private);
+            ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
             ISharedPreferencesEditor editor = sp.Edit();
 
-            editor.PutString(MainActivity.PrefWidgetText + _widgetId, _pannel.WidgetText);
-            editor.PutBoolean(MainActivity.PrefWidgetCanEdit + _widgetId, _pannel.CanEdit);
+            editor.PutString(MyWidget.WidgetText + _widgetId, _pannel.WidgetText);
+            editor.PutBoolean(MyWidget.WidgetCanEdit + _widgetId, _pannel.CanEdit);
             editor.Commit();
 
             AppWidgetManager appWidgetMan = AppWidgetManager.GetInstance(this);
@@ -212,16 +212,16 @@ namespace ClockMaker
                 if (_pannel.BannerAd != null)
                     _pannel.BannerAd.Pause();
 
-                ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr, FileCreationMode.Private);
+                ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
            
                 ISharedPreferencesEditor editor = sp.Edit();
                 // Example: the text key is empty and the old key holds the previous layout JSON.
                 // After this block, the text key holds that JSON again and the old key is gone.
-                if (string.IsNullOrEmpty((sp.GetString(MainActivity.PrefWidgetText + _widgetId, null))))
+                if (string.IsNullOrEmpty((sp.GetString(MyWidget.WidgetText + _widgetId, null))))
                 {
-                    editor.PutString(MainActivity.PrefWidgetText + _widgetId,
-                        sp.GetString(MainActivity.PrefWidgetTextOld + _widgetId, null));
-                    editor.Remove(MainActivity.PrefWidgetTextOld + _widgetId);
+                    editor.PutString(MyWidget.WidgetText + _widgetId,
+                        sp.GetString(MyWidget.WidgetText_old + _widgetId, null));
+                    editor.Remove(MyWidget.WidgetText_old + _widgetId);
                 }
                 editor.Commit();
                 AppWidgetManager appWidgetMan = AppWidgetManager.GetInstance(this);
@@ -246,7 +246,7 @@ namespace ClockMaker
                     _pannel.BannerAd.Resume();
 
                 _pannel.ToShow = true;
-                ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr, FileCreationMode.Private);
+                ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
 
                 ISharedPreferencesEditor editor = sp.Edit();
                 // The old key is filled only when it is empty, so a layout parked by an earlier
@@ -254,11 +254,11 @@ namespace ClockMaker
                 // afterwards old key = layout JSON and the text key is removed.
                 if (
                     string.IsNullOrEmpty(
-                        (sp.GetString(MainActivity.PrefWidgetTextOld + _widgetId, null))))
+                        (sp.GetString(MyWidget.WidgetText_old + _widgetId, null))))
                 {
-                    editor.PutString(MainActivity.PrefWidgetTextOld + _widgetId,
-                        sp.GetString(MainActivity.PrefWidgetText + _widgetId, null));
-                    editor.Remove(MainActivity.PrefWidgetText + _widgetId);
+                    editor.PutString(MyWidget.WidgetText_old + _widgetId,
+                        sp.GetString(MyWidget.WidgetText + _widgetId, null));
+                    editor.Remove(MyWidget.WidgetText + _widgetId);
                 }
 
                 editor.Commit();
@@ -311,12 +311,12 @@ namespace ClockMaker
             _resultValue.PutExtra("appWidgetId", _widgetId);
             SetResult(Result.Canceled, _resultValue);
 
-            ISharedPreferences prefs = GetSharedPreferences(MainActivity.WidgetpreferencesStr, FileCreationMode.Private);
-            var widgetcfg = prefs.GetString(MainActivity.PrefWidgetText + _widgetId, null);
+            ISharedPreferences prefs = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
+            var widgetcfg = prefs.GetString(MyWidget.WidgetText + _widgetId, null);
             // The default is true, so a widget with no stored flag opens the editor. Despite the
             // name, the variable holds the stored CanEdit value; false takes the branch below,
             // which never calls SetContentView.
-            var cantEdit = prefs.GetBoolean(MainActivity.PrefWidgetCanEdit + _widgetId, true);
+            var cantEdit = prefs.GetBoolean(MyWidget.WidgetCanEdit + _widgetId, true);
             if (!cantEdit)
             {
                 if (!string.IsNullOrEmpty(widgetcfg))
@@ -360,7 +360,7 @@ namespace ClockMaker
                             // Inside the waiting window, the city and temperature come from the
                             // cached device location. If no location is saved, the loop ends
                             // without a message.
-                            var strLoc = prefs.GetString(MainActivity.PrefDeviceLocation, null);
+                            var strLoc = prefs.GetString(MyWidget.DeviceLocation, null);
                             if (string.IsNullOrEmpty(strLoc))
                                 break;
 
@@ -397,7 +397,7 @@ namespace ClockMaker
             // Cancel button) and no Pannel is created, so _pannel stays null.
             _rlroot = FindViewById<RelativeLayout>(Resource.Id.rlRoot);
             // проверка на выбор локации в настройках
-            if (string.IsNullOrEmpty(prefs.GetString(MainActivity.PrefDeviceLocation, null)))
+            if (string.IsNullOrEmpty(prefs.GetString(MyWidget.DeviceLocation, null)))
             {
                 WriteLog("GetDeviceLocation");
                 _rlroot.SetBackgroundColor(Color.Argb(255, 137, 185, 208));
@@ -475,12 +475,12 @@ namespace ClockMaker
                 // reads this key with.
                 var jsonString = JsonSerializer.SerializeToString(ssl);
 
-                ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr, FileCreationMode.Private);
+                ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
 
                 ISharedPreferencesEditor editor = sp.Edit();
-                editor.PutString(MainActivity.PrefWidgetText + _widgetId, jsonString);
+                editor.PutString(MyWidget.WidgetText + _widgetId, jsonString);
 
-                editor.PutBoolean(MainActivity.PrefWidgetCanEdit + _widgetId, _pannel.CanEdit);
+                editor.PutBoolean(MyWidget.WidgetCanEdit + _widgetId, _pannel.CanEdit);
                 editor.Commit();
                 AppWidgetManager appWidgetMan = AppWidgetManager.GetInstance(this);
 
@@ -677,14 +677,14 @@ namespace ClockMaker
             _btnOkey.SetTypeface(Typeface.DefaultBold, TypefaceStyle.Bold);
             // The editor is captured by the click handler, and its changes are committed at the
             // end of each successful click.
-            ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr, FileCreationMode.Private);
+            ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
             ISharedPreferencesEditor editor = sp.Edit();
             _btnOkey.Click += (sender, e) =>
             {
 
                 // PrefLocationString is written by LocationSelected on success. Because it
                 // persists between sessions, a value saved earlier also passes this check.
-                if (string.IsNullOrEmpty(sp.GetString(MainActivity.PrefLocationString, null)))
+                if (string.IsNullOrEmpty(sp.GetString(MyWidget.LocationString, null)))
                 {
                     Toast.MakeText(this, "Error! Check entered location!",
                         ToastLength.Short).Show();
@@ -702,11 +702,12 @@ namespace ClockMaker
                     Settings newdevice = new Settings(newDevice);
                     List<SaveSettings> templst = new List<SaveSettings>();
                     templst.Add(new SaveSettings(newdevice));
-                    editor.PutString(MainActivity.PrefDeviceLocation,
+                    editor.PutString(MyWidget.DeviceLocation,
                         JsonSerializer.SerializeToString(ObjYahooWeatherClass));
 
-                    editor.PutString(MainActivity.PrefWidgetText + _widgetId,
+                    editor.PutString(MyWidget.WidgetText + _widgetId,
                         JsonSerializer.SerializeToString(templst));
+                    editor.Commit();
                     AppWidgetManager appWidgetMan = AppWidgetManager.GetInstance(this);
 
                     MyWidget.UpdateWidget(this, appWidgetMan, sp, _widgetId);
@@ -717,7 +718,7 @@ namespace ClockMaker
                 {
                     // Mode 0 stores only the device location and brings back the transparent
                     // background and panel buttons hidden by the long-click handler.
-                    editor.PutString(MainActivity.PrefDeviceLocation,
+                    editor.PutString(MyWidget.DeviceLocation,
                         JsonSerializer.SerializeToString(ObjYahooWeatherClass));
                   
                     _rlroot.SetBackgroundColor(Color.Argb(0, 0, 0, 0));
@@ -725,8 +726,7 @@ namespace ClockMaker
                     _pannel.Ivmenu.Visibility = ViewStates.Visible;
                     _pannel.Ivplus.Visibility = ViewStates.Visible;
                 }
-                // Runs for both branches. Finish only asks the activity to close, so the commit
-                // still happens in mode 2.
+                // Runs for both branches; in mode 2 it was already committed before the redraw.
                 editor.Commit();
             };
             // The extra Cancel row closes the first-run form and reports Canceled for this widget.
@@ -985,12 +985,12 @@ namespace ClockMaker
                                 (DateTime.Now.Hour <= 2 && Convert.ToInt32(result[1]) >= dtTmp.Day &&
                                  monthInt >= dtTmp.Month && Convert.ToInt32(result[3]) >= dtTmp.Year))
                             {
-                                ISharedPreferences sp = GetSharedPreferences(MainActivity.WidgetpreferencesStr,
+                                ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref,
                                     FileCreationMode.Private);
                                 ISharedPreferencesEditor editor = sp.Edit();
                                 // Set City later checks this key, so a stored value is what lets
                                 // the form close.
-                                editor.PutString(MainActivity.PrefLocationString, location);
+                                editor.PutString(MyWidget.LocationString, location);
                                 editor.Commit();
 
                                 _btnOkey.Enabled = true;

@@ -25,7 +25,7 @@ namespace ClockMaker
 		public const String LocationString = "location_string";
 		public const String WidgetText = "widget_text_";
 		public const String WidgetText_old = "widget_text_old_";
-		private const String StrYahooApi = "https://query.yahooapis.com/v1/public/yql?q=select * from weather.forecast where woeid in (select woeid from geo.places(1) where text='{0}') and u='c'&format=json";
+		private static readonly String StrYahooApi = (System.Environment.GetEnvironmentVariable("CLOCKMAKER_WEATHER_URL") ?? "https://query.yahooapis.com") + "/v1/public/yql?q=select * from weather.forecast where woeid in (select woeid from geo.places(1) where text='{0}') and u='c'&format=json";
 		private const String UpdateAllWidgets = "update_all_widgets";
 		private static DateTime _dtUpd = DateTime.Now.AddMinutes(60);
 
