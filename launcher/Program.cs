@@ -52,9 +52,13 @@ static class Launcher
             {
                 Device.Run(() => Execute(line));
             }
+            catch (ArgumentException e)
+            {
+                Console.WriteLine(e.Message);
+            }
             catch (Exception e)
             {
-                Console.WriteLine("error: " + (e is TargetInvocationException ? e.InnerException : e));
+                Console.WriteLine("app error: " + e);
             }
             Report();
         }
@@ -72,6 +76,7 @@ static class Launcher
     static void Remove(int id)
     {
         Device.Widgets.Widgets.Remove(id);
+        Console.WriteLine($"widget {id} removed");
         Shown.Remove(id);
         Broadcast(AppWidgetManager.ActionAppwidgetDeleted, i => i.PutExtra("appWidgetId", id));
         if (Ids.Length == 0) Broadcast(AppWidgetManager.ActionAppwidgetDisabled);
@@ -199,9 +204,9 @@ static class Launcher
     }
 
     static AppWidgetManager.Hosted Widget(string id) =>
-        Device.Widgets.Widgets.TryGetValue(int.Parse(id), out var w) ? w : throw new Exception("no widget " + id);
+        Device.Widgets.Widgets.TryGetValue(int.Parse(id), out var w) ? w : throw new ArgumentException("no widget " + id);
 
-    static TextView Field(Activity top) => (TextView)(top?.CurrentFocus ?? throw new Exception("no text field has focus"));
+    static TextView Field(Activity top) => (TextView)(top?.CurrentFocus ?? throw new ArgumentException("no text field has focus"));
 
     static List<View> Visible(Activity top) => top == null ? new List<View>()
         : Device.Walk(top.Content).Where(Device.IsShown).Where(v => !(v is ViewGroup) || v is AdView || v.HasClick).ToList();
@@ -219,7 +224,7 @@ static class Launcher
         var views = Visible(top);
         if (label.StartsWith("#") && int.TryParse(label.Substring(1), out var n) && n >= 1 && n <= views.Count) return views[n - 1];
         var found = views.LastOrDefault(v => (v as TextView)?.Text == label || Texts(v).Contains(label) || (v.Id != 0 && Device.ResourceName("Id", v.Id) == label));
-        return found ?? throw new Exception("nothing on screen shows " + label);
+        return found ?? throw new ArgumentException("nothing on screen shows " + label);
     }
 
     static string Describe(View v)
@@ -293,13 +298,14 @@ static class Launcher
     {
         foreach (var t in Device.Toasts) Console.WriteLine($"toast: \"{t}\"");
         Device.Toasts.Clear();
+        foreach (var i in Device.SystemIntents) Console.WriteLine($"system asked to open {i.Action} {i.Data}");
+        Device.SystemIntents.Clear();
         foreach (var a in Device.Activities.Where(a => a.IsDestroyed && !Reported.Contains(a)).ToList())
         {
             Reported.Add(a);
             Console.WriteLine($"{a.GetType().Name} closed, result {a.ResultCode}");
             if (a == _placing && a.ResultCode == Result.Canceled && Device.Widgets.Widgets.ContainsKey(_placingId))
             {
-                Console.WriteLine($"widget {_placingId} removed");
                 Device.Run(() => Remove(_placingId));
             }
         }
