@@ -18,7 +18,7 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 
-static class Launcher
+public static class Launcher
 {
     static Type _provider, _configure;
     static int _minWidth, _minHeight;
@@ -29,8 +29,23 @@ static class Launcher
 
     static void Main()
     {
+        Boot();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length > 0 && !line.StartsWith("#")) Command(line);
+        }
+    }
+
+    // A fresh phone with the app installed.
+    public static void Boot()
+    {
         var app = Assembly.Load("ClockMaker");
         Device.Boot(app);
+        Reported.Clear();
+        Shown.Clear();
+        _placing = null;
         // What Android reads from the manifest Xamarin makes of the app's attributes.
         bool Filters(Type t, string action) => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action));
         _provider = app.GetTypes().First(t => t.GetCustomAttribute<BroadcastReceiverAttribute>() != null && Filters(t, AppWidgetManager.ActionAppwidgetUpdate));
@@ -41,27 +56,25 @@ static class Launcher
         _minWidth = int.Parse(((string)xml.Attribute(android + "minWidth")).Replace("dp", ""));
         _minHeight = int.Parse(((string)xml.Attribute(android + "minHeight")).Replace("dp", ""));
         Console.WriteLine($"home screen {Device.ScreenWidth}x{Device.ScreenHeight}, widget {_provider.Name} {_minWidth}x{_minHeight} dp, configure {_configure.Name}");
+    }
 
-        string line;
-        while ((line = Console.ReadLine()) != null)
+    // One command: run on the main thread until idle, then what changed.
+    public static void Command(string line)
+    {
+        Console.WriteLine("> " + line);
+        try
         {
-            line = line.Trim();
-            if (line.Length == 0 || line.StartsWith("#")) continue;
-            Console.WriteLine("> " + line);
-            try
-            {
-                Device.Run(() => Execute(line));
-            }
-            catch (ArgumentException e)
-            {
-                Console.WriteLine(e.Message);
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("app error: " + e);
-            }
-            Report();
+            Device.Run(() => Execute(line));
         }
+        catch (ArgumentException e)
+        {
+            Console.WriteLine(e.Message);
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("app error: " + e);
+        }
+        Report();
     }
 
     static void Broadcast(string action, Action<Intent> extras = null)

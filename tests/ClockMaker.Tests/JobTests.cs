@@ -1,0 +1,256 @@
+using System;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Host;
+using Xunit;
+
+namespace ClockMaker.Tests
+{
+    // One test a job of JOBS.md, run as a user runs it.
+    public class JobTests : AppTest
+    {
+        [Fact]
+        public void Job1_FirstPlacementOpensTheCityForm()
+        {
+            var screen = Do("add", "screen");
+            Assert.Contains("\"Weather settings\"", screen);
+            Assert.Contains("AutoCompleteTextView", screen);
+            foreach (var label in new[] { "Location : ", "Region : ", "City : ", "Temperature : " })
+                Assert.Contains($"\"{label}\"", screen);
+            Assert.Contains("\"Set City\" disabled", screen);
+            Assert.Contains("\"Cancel\"", screen);
+        }
+
+        [Fact]
+        public void Job2_TypingShowsThePlacesSuggestions()
+        {
+            Assert.Contains("dropdown: 1. Paris, France  2. Parma, Italy", Do("add", "type Par", "screen"));
+        }
+
+        [Fact]
+        public void Job3_CheckingTheCity()
+        {
+            Assert.Contains("toast: \"Error! Check entered location!\"", Do("add", "tap Set City"));
+            Assert.Contains("toast: \"Unable to process at this moment!!!\"", Do("type Atlantis", "key enter"));
+            var screen = Do("type Par", "pick 1", "screen");
+            Assert.Contains("\"Location : France\"", screen);
+            Assert.Contains("\"Region : Ile-de-France\"", screen);
+            Assert.Contains("\"City : Paris\"", screen);
+            Assert.Contains("\"Temperature :5°C\"", screen);
+            Assert.DoesNotContain("disabled", screen);
+        }
+
+        [Fact]
+        public void Job4_SetCityPlacesTheTime()
+        {
+            var output = Do("add", "type Paris", "key enter", "tap Set City", "widgets");
+            Assert.Contains("ConfigActivity closed, result Ok", output);
+            Assert.Contains("editable, click opens ConfigActivity", output);
+            Assert.Contains(Face().Single().Text, Now(t => t.ToString("HH:mm")));
+            Assert.Contains("Paris", Prefs.GetString(MyWidget.DeviceLocation, null));
+            Assert.Equal(3, Saved().Single().Type);
+
+            Launcher.Boot();
+            output = Do("add", "tap Cancel");
+            Assert.Contains("result Canceled", output);
+            Assert.Contains("widget 1 removed", output);
+        }
+
+        [Fact]
+        public void Job5_TheFaceDrawsEachElementType()
+        {
+            PlaceWithCity();
+            SaveLayout(
+                new SaveSettings { Type = 3, Red = 10, Green = 20, Blue = 30, Alpha = 40, Size = 77, Bolt = true, PaintStyle = true, StrokeWidth = 3, XAngle = 190 },
+                new SaveSettings { Type = 4, Lang = 1 }, new SaveSettings { Type = 5, Lang = 2 },
+                new SaveSettings { Type = 6 }, new SaveSettings { Type = 7 }, new SaveSettings { Type = 8 },
+                new SaveSettings { Type = 9, Lang = 2, TextOnPath = true, Radius = 30, Direction = true },
+                new SaveSettings { Type = 10 }, new SaveSettings { Type = 11 });
+            Do("minute");
+            var face = Face();
+            var now = DateTime.Now;
+            Assert.Contains(face[0].Text, Now(t => t.ToString("HH:mm")));
+            Assert.Equal("#280A141E", face[0].Color.ToString());
+            Assert.Equal((77f, true, "stroke", 3f, 190f), (face[0].Size, face[0].Bold, face[0].Style, face[0].StrokeWidth, face[0].RotX));
+            Assert.Contains(face[1].Text, Now(t => MyWidget.GetStrFromHour(t.Hour, 1)));
+            Assert.Contains(face[2].Text, Now(t => MyWidget.GetStrFromMin(t.Minute, 2)));
+            Assert.Contains(face[3].Text, Now(t => t.ToString("HH")));
+            Assert.Contains(face[4].Text, Now(t => t.ToString("mm")));
+            Assert.Equal(now.ToString("dd.MM.yyyy"), face[5].Text);
+            Assert.Equal(now.DayOfYear + " tag", face[6].Text);
+            Assert.Equal((70f, "ccw"), (face[6].Circle.Radius, face[6].Circle.CircleDirection.Name));
+            Assert.Equal("76%", face[7].Text);
+            Assert.Equal("+5°C", face[8].Text);
+        }
+
+        [Fact]
+        public void Job6_EveryMinuteTheWidgetsAreRedrawn()
+        {
+            PlaceWithCity();
+            Assert.Single(Device.Alarms.Pending);
+            Assert.Contains("widget 1 redrawn", Do("minute"));
+            Assert.Single(Device.Alarms.Pending);
+            Assert.Contains("widget 1 redrawn", Do("resize 1 300 100"));
+            Device.Run(() => Device.SendBroadcast(new Intent(Device.AppContext, typeof(MyWidget))
+                .SetAction("android.appwidget.action.APPWIDGET_UPDATE").PutExtra("appWidgetIds", new[] { 1 })));
+            Assert.Contains("widget 1 redrawn", Do("widgets"));
+        }
+
+        [Fact]
+        public void Job7_TheEditorOpensOverTheWidget()
+        {
+            PlaceWithCity();
+            var screen = Do("tap-widget 1", "screen");
+            Assert.Contains("ImageView (0,300 1081x361) [frame]", screen);
+            Assert.Contains("\"0\"", screen);
+            Assert.Contains("\"≡\"", screen);
+            Assert.Contains("\"+\"", screen);
+            Assert.Contains("\"Save\"", screen);
+            Assert.Contains("[banner ad stand-in SMART_BANNER, not filled]", screen);
+            Assert.Contains("\"Long press to change location\"", screen);
+            Do("tap Long press to change location", "tap Long press to make the widget not editable");
+            Do("tap #" + (Visible("To resize a widget") + 1));
+            Do("tap #" + (Visible("Don't forget") + 1));
+            Assert.DoesNotContain("Don't forget", Do("screen"));
+            Assert.False(Prefs.GetBoolean("FAQ_1", true));
+            Assert.DoesNotContain("Long press", Do("back", "dialog yes", "tap-widget 1", "screen"));
+        }
+
+        static int Visible(string text) =>
+            Do("screen").Split('\n').Skip(2).TakeWhile(l => l.StartsWith("  #")).ToList().FindIndex(l => l.Contains(text));
+
+        [Fact]
+        public void Job8_AddingAnElement()
+        {
+            PlaceWithCity();
+            OpenEditor();
+            Do("tap ≡", "tap 0", "tap Bold", "tap ✔", "tap V");
+            var screen = Do("tap +", "tap Date", "screen");
+            Assert.Contains("\"✔\"", screen);
+            var added = Element(1);
+            Assert.Equal((8, true), (added.Type, added.Bolt));
+            Assert.Equal(1, ConfigActivity.SelectedTag);
+        }
+
+        [Fact]
+        public void Job9_EditingAnElement()
+        {
+            PlaceWithCity();
+            OpenEditor();
+            Do("tap +", "tap 10h", "tap ✔", "tap V", "tap ≡", "tap 1");
+            Do("tap RGB", "seek 1 0", "tap Ʌ", "tap Size", "seek 1 90", "tap Ʌ", "tap Bold", "tap Lang", "pick 2", "tap circle", "seek 1 50");
+            var e = Element(1);
+            Assert.Equal((0, 255, 255), (e.Red, e.Green, e.Blue));
+            Assert.Equal((90, true, 1, true, 50), (e.Size, e.Bolt, e.Lang, e.TextOnPath, e.Radius));
+            Assert.Contains(e.Text, Now(t => MyWidget.GetStrFromHour(t.Hour, 1)));
+            Assert.Contains("system asked to open android.intent.action.VIEW market://details?id=com.evrezo.clockmaker.pro", Do("tap Ʌ", "tap XYZ"));
+            Do("tap ✖");
+            Assert.DoesNotContain(Pannel().Settings, s => s.Tag == 1);
+        }
+
+        [Fact]
+        public void Job10_DraggingMovesTheEditedElement()
+        {
+            PlaceWithCity();
+            OpenEditor();
+            Assert.Contains("nothing moves", Do("drag " + Element(0).Text + " 50 -40"));
+            Do("tap ≡", "tap 0", "drag " + Element(0).Text + " 50 -40");
+            Assert.Equal((590, 413), (Element(0).X, Element(0).Y));
+            Do("tap ✔", "tap V", "tap Save");
+            Assert.Equal((590, 161), (Saved()[0].LeftMargin, Saved()[0].TopMargin));
+        }
+
+        [Fact]
+        public void Job11_SavingTheLayout()
+        {
+            PlaceWithCity();
+            OpenEditor();
+            var output = Do("tap Save");
+            Assert.Contains("ConfigActivity closed, result Ok", output);
+            Assert.Contains("widget 1 redrawn", output);
+            Assert.Equal((540, 201), (Saved()[0].LeftMargin, Saved()[0].TopMargin));
+            OpenEditor();
+            Assert.Contains("toast: \"Nothing to save\"", Do("tap ≡", "tap 0", "tap ✖", "tap V", "tap Save"));
+            Do("back");
+            OpenEditor();
+            Assert.Contains("locked", Do("hold Save", "widgets"));
+            Assert.False(Prefs.GetBoolean(MyWidget.WidgetCanEdit + 1, true));
+            Assert.Contains("ConfigActivity closed", Do("tap-widget 1"));
+        }
+
+        [Fact]
+        public void Job12_LeavingWithoutSaving()
+        {
+            PlaceWithCity();
+            var layout = Prefs.GetString(MyWidget.WidgetText + 1, null);
+            OpenEditor();
+            Do("tap +", "tap Days", "tap ✔", "tap V");
+            Assert.Contains("\"Exit Clock Maker without saving?\" [Yes] [No]", Do("back", "screen"));
+            Assert.DoesNotContain("closed", Do("dialog no"));
+            Assert.Contains("result Canceled", Do("back", "dialog yes"));
+            Assert.Equal(layout, Prefs.GetString(MyWidget.WidgetText + 1, null));
+            OpenEditor();
+            Assert.Contains("result Canceled", Do("tap ≡", "tap 0", "tap ✖", "back"));
+            Assert.Equal(layout, Prefs.GetString(MyWidget.WidgetText + 1, null));
+        }
+
+        [Fact]
+        public void Job13_ChangingTheCityFromTheEditor()
+        {
+            PlaceWithCity();
+            OpenEditor();
+            var form = Do("hold ≡", "screen");
+            Assert.Contains("\"Weather settings\"", form);
+            Assert.DoesNotContain("Cancel", form);
+            var screen = Do("type Mos", "pick 1", "tap Set City", "screen");
+            Assert.Contains("Moscow", Prefs.GetString(MyWidget.DeviceLocation, null));
+            Assert.Contains("\"≡\"", screen);
+            Assert.Contains("\"Save\"", screen);
+        }
+
+        [Fact]
+        public void Job14_TappingALockedWidget()
+        {
+            PlaceWithCity("Moscow");
+            OpenEditor();
+            Do("tap +", "tap -3°C", "tap ✔", "tap V", "hold Save");
+            var output = Do("tap-widget 1");
+            Assert.Contains("toast: \"Upd. Moscow -3°C\"", output);
+            Assert.Contains("ConfigActivity closed, result Ok", output);
+            Assert.DoesNotContain("Weather settings", output);
+            SetStatic(typeof(ConfigActivity), "_dtUpd", DateTime.Now.AddMinutes(-1));
+            Assert.Contains("toast: \"Update. Moscow: -3°C\"", Do("tap-widget 1"));
+            Assert.Contains("toast: \"Upd. Moscow -3°C\"", Do("tap-widget 1"));
+        }
+
+        [Fact]
+        public void Job15_TheTemperatureElementRefreshesHourly()
+        {
+            PlaceWithCity("Berlin");
+            SaveLayout(new SaveSettings { Type = 11 });
+            Do("minute");
+            Assert.Equal("0°C", Face().Single().Text);
+            SetStatic(typeof(MyWidget), "_dtUpd", DateTime.Now.AddMinutes(-1));
+            Prefs.Edit().PutString(MyWidget.LocationString, "Moscow").Commit();
+            Do("minute");
+            Assert.Equal("-3°C", Face().Single().Text);
+        }
+
+        [Fact]
+        public void Job16_RemovingWidgets()
+        {
+            PlaceWithCity();
+            Do("add");
+            Prefs.Edit().PutBoolean("FAQ_1", false).PutString(MyWidget.WidgetText_old + 1, "[]").PutBoolean(MyWidget.WidgetCanEdit + 1, false).Commit();
+            Do("remove 1");
+            Assert.DoesNotContain(Prefs is SharedPreferences p ? p.Values.Keys : null, k => k.EndsWith("_1"));
+            Assert.Single(Device.Alarms.Pending);
+            Assert.NotNull(Prefs.GetString(MyWidget.DeviceLocation, null));
+            Do("remove 2");
+            Assert.Empty(Device.Alarms.Pending);
+            Assert.Null(Prefs.GetString(MyWidget.DeviceLocation, null));
+            Assert.Null(Prefs.GetString(MyWidget.LocationString, null));
+        }
+    }
+}
