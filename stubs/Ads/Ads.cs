@@ -31,10 +31,9 @@ namespace Android.Gms.Ads
         public AdSize AdSize { get; set; }
         public string AdUnitId { get; set; }
         public AdRequest Request { get; private set; }
-        public bool Paused { get; private set; }
         public void LoadAd(AdRequest request) => Request = request;
-        public void Pause() => Paused = true;
-        public void Resume() => Paused = false;
+        public void Pause() { }
+        public void Resume() { }
     }
 
     public class InterstitialAd : Java.Lang.Object

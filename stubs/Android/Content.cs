@@ -20,7 +20,6 @@ namespace Android.Content
     {
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
-        bool Contains(string key);
         ISharedPreferencesEditor Edit();
     }
 
@@ -38,7 +37,6 @@ namespace Android.Content
         public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
         public string GetString(string key, string defValue) => Values.TryGetValue(key, out var v) ? (string)v : defValue;
         public bool GetBoolean(string key, bool defValue) => Values.TryGetValue(key, out var v) ? (bool)v : defValue;
-        public bool Contains(string key) => Values.ContainsKey(key);
         public ISharedPreferencesEditor Edit() => new Editor(this);
 
         class Editor : Java.Lang.Object, ISharedPreferencesEditor
@@ -119,7 +117,6 @@ namespace Android.Content
     public class BroadcastReceiverAttribute : Attribute
     {
         public string Label { get; set; }
-        public bool Enabled { get; set; } = true;
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -171,10 +168,7 @@ namespace Android.Content.Res
     public class Resources : Java.Lang.Object
     {
         const int StatusBarHeightId = 17104919;
-        public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics
-        {
-            Density = Device.Density, WidthPixels = Device.ScreenWidth, HeightPixels = Device.ScreenHeight
-        };
+        public Android.Util.DisplayMetrics DisplayMetrics => new Android.Util.DisplayMetrics { Density = Device.Density };
         public int GetIdentifier(string name, string defType, string defPackage) =>
             name == "status_bar_height" && defType == "dimen" && defPackage == "android" ? StatusBarHeightId : 0;
         public int GetDimensionPixelSize(int id) =>
@@ -200,9 +194,7 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public class ActivityAttribute : Attribute
     {
-        public string Label { get; set; }
         public string Theme { get; set; }
-        public bool MainLauncher { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
     }
 
@@ -219,7 +211,6 @@ namespace Android.App
         public MetaDataAttribute(string name) { Name = name; }
         public string Name { get; }
         public string Resource { get; set; }
-        public string Value { get; set; }
     }
 
     public static class Application

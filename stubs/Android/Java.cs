@@ -56,11 +56,7 @@ namespace Java.Util
 
         public string DisplayLanguage
         {
-            get
-            {
-                var name = new CultureInfo(_culture.TwoLetterISOLanguageName).NativeName;
-                return name.Length > 0 ? char.ToUpper(name[0]) + name.Substring(1) : name;
-            }
+            get { return new CultureInfo(_culture.TwoLetterISOLanguageName).NativeName; }
         }
     }
 

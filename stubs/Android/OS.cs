@@ -29,7 +29,6 @@ namespace Android.OS
         public int GetInt(string key, int defaultValue = 0) => _values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
         public int[] GetIntArray(string key) => _values.TryGetValue(key, out var v) ? v as int[] : null;
         public Bundle GetBundle(string key) => _values.TryGetValue(key, out var v) ? v as Bundle : null;
-        public bool IsEmpty => _values.Count == 0;
     }
 
     // The one main thread: posted work and await continuations queue here and run in order while
@@ -100,8 +99,6 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2f;
-        public int WidthPixels { get; set; } = 1080;
-        public int HeightPixels { get; set; } = 1920;
     }
 
     public static class TypedValue
@@ -136,8 +133,7 @@ namespace Android.Locations
 {
     public class Location : Java.Lang.Object
     {
-        public Location(string provider) { Provider = provider; }
-        public string Provider { get; }
+        public Location(string provider) { }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
     }
@@ -148,11 +144,7 @@ namespace Android.Text
     [Flags]
     public enum InputTypes { ClassText = 1 }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string text) { Text = text; }
-        public string Text { get; }
-    }
+    public class TextChangedEventArgs : EventArgs { }
 }
 
 namespace Android.Runtime

@@ -268,7 +268,7 @@ namespace Android.Widget
             set
             {
                 _text = value ?? "";
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(_text));
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs());
             }
         }
 
@@ -302,20 +302,14 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
-            public View View { get; }
+            public ItemSelectedEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
@@ -347,7 +341,7 @@ namespace Android.Widget
         public void Pick(int position)   // device
         {
             Text = Adapter.GetItemText(position);
-            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, this, position, position));
+            ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(position));
         }
     }
 
@@ -362,7 +356,7 @@ namespace Android.Widget
         {
             if (position == SelectedItemPosition) return;
             SelectedItemPosition = position;
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, this, position, position));
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position));
         }
 
         // A click opens the spinner's list; the device picks from it.
@@ -397,16 +391,14 @@ namespace Android.Widget
                 var v = Math.Max(0, Math.Min(_max, value));
                 if (v == _progress) return;
                 _progress = v;
-                ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, v, false));
+                ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(v));
             }
         }
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { SeekBar = seekBar; Progress = progress; FromUser = fromUser; }
-            public SeekBar SeekBar { get; }
+            public ProgressChangedEventArgs(int progress) { Progress = progress; }
             public int Progress { get; }
-            public bool FromUser { get; }
         }
     }
 
