@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -37,7 +38,7 @@ namespace ClockMaker.Tests
         protected AppTest()
         {
             Weather.Now = () => DateTime.Now;
-            Do();
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
             Launcher.Boot();
             ConfigActivity.ObjYahooWeatherClass = null;
             ConfigActivity.SelectedTag = -1;

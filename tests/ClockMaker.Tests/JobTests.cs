@@ -26,6 +26,8 @@ namespace ClockMaker.Tests
         public void Job2_TypingShowsThePlacesSuggestions()
         {
             Assert.Contains("dropdown: 1. Paris, France  2. Parma, Italy", Do("add", "type Par", "screen"));
+            Do("type Lon", "type ");
+            Assert.Equal(1, ((Android.Widget.AutoCompleteTextView)Device.Top.CurrentFocus).Adapter.Count);
         }
 
         [Fact]
