@@ -280,10 +280,9 @@ public static class Launcher
         var views = Visible(top);
         for (var i = 0; i < views.Count; i++) Console.WriteLine($"  #{i + 1} {Describe(views[i])}");
         if (Device.Dialog != null) Console.WriteLine($"  dialog \"{Device.Dialog.Title}\": \"{Device.Dialog.Message}\"" + (Device.Dialog.PositiveText != null ? $" [{Device.Dialog.PositiveText}] [{Device.Dialog.NegativeText}]" : ""));
-        if (top.CurrentFocus is AutoCompleteTextView ac && ac.IsPopupShowing)
-            Console.WriteLine("  dropdown: " + string.Join("  ", Enumerable.Range(0, ac.Adapter.Count).Select(i => $"{i + 1}. {ac.Adapter.GetItemText(i)}")));
-        if (Device.OpenList != null)
-            Console.WriteLine("  list: " + string.Join("  ", Enumerable.Range(0, Device.OpenList.Adapter.Count).Select(i => $"{i + 1}. {Device.OpenList.Adapter.GetItemText(i)}")));
+        string Items(ArrayAdapter adapter) => string.Join("  ", Enumerable.Range(0, adapter.Count).Select(i => $"{i + 1}. {adapter.GetItemText(i)}"));
+        if (top.CurrentFocus is AutoCompleteTextView ac && ac.IsPopupShowing) Console.WriteLine("  dropdown: " + Items(ac.Adapter));
+        if (Device.OpenList != null) Console.WriteLine("  list: " + Items(Device.OpenList.Adapter));
     }
 
     static void PrintWidget(AppWidgetManager.Hosted w)
