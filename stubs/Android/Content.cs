@@ -63,8 +63,7 @@ namespace Android.Content
 
     public class ComponentName : Java.Lang.Object
     {
-        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
-        public string PackageName { get; }
+        public ComponentName(string pkg, string cls) { ClassName = cls; }
         public string ClassName { get; }
     }
 
@@ -348,20 +347,21 @@ namespace Android.App
     {
         public class Alarm
         {
-            public long Time, Interval;
+            public long Interval;
             public PendingIntent Operation;
         }
 
         public readonly List<Alarm> Pending = new List<Alarm>();   // device
 
-        public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(triggerAtMillis, 0, operation);
-        public void SetRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) => Set(triggerAtMillis, intervalMillis, operation);
+        public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(0, operation);
+        public void SetRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) => Set(intervalMillis, operation);
         public void Cancel(PendingIntent operation) => Pending.RemoveAll(a => a.Operation.SameAs(operation));
 
-        void Set(long time, long interval, PendingIntent operation)
+        // The device fires alarms when told to, whatever their time.
+        void Set(long interval, PendingIntent operation)
         {
             Cancel(operation);
-            Pending.Add(new Alarm { Time = time, Interval = interval, Operation = operation });
+            Pending.Add(new Alarm { Interval = interval, Operation = operation });
         }
 
         // device: every pending alarm goes off; repeating ones stay
