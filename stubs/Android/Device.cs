@@ -18,9 +18,10 @@ namespace Android.Host
 {
     public static class Device
     {
-        public static int ScreenWidth = 1080, ScreenHeight = 1920, StatusBar = 48, Battery = 76;
-        public static float Density = 2f;
-        public static bool Online = true;
+        // set by Boot
+        public static int ScreenWidth, ScreenHeight, StatusBar, Battery;
+        public static float Density;
+        public static bool Online;
 
         public static Assembly App { get; private set; }
         public static string AppDir { get; private set; }
