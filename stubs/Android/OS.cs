@@ -98,7 +98,7 @@ namespace Android.Util
 
     public class DisplayMetrics : Java.Lang.Object
     {
-        public float Density { get; set; } = 2f;
+        public float Density { get; set; }
     }
 
     public static class TypedValue
