@@ -160,6 +160,8 @@ public static class Launcher
                 {
                     if (words[0] == "tap" ? v.HasClick || v is Spinner : v.HasLongClick)
                     {
+                        // As on a phone, a disabled view ignores the finger.
+                        if (!v.Enabled) break;
                         if (words[0] == "tap") v.PerformClick(); else v.PerformLongClick();
                         return;
                     }

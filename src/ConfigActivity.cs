@@ -977,12 +977,12 @@ namespace ClockMaker
                                 dtTmp = DateTime.Now.AddMinutes(-120);
                                 WriteLog("dtTmp" + dtTmp);
                             }
-                            // Today's date passes. In the early hours, a date not before dtTmp's
+                            // Today's date passes. Before 02:00, a date not before dtTmp's
                             // day, month and year also passes. Example: at 01:30, dtTmp is 23:30
                             // of the previous day, so a report built that day is accepted.
                             if ((Convert.ToInt32(result[1]) == DateTime.Now.Day &&
                                  monthInt == DateTime.Now.Month && Convert.ToInt32(result[3]) == DateTime.Now.Year) ||
-                                (DateTime.Now.Hour <= 2 && Convert.ToInt32(result[1]) >= dtTmp.Day &&
+                                (DateTime.Now.Hour < 2 && Convert.ToInt32(result[1]) >= dtTmp.Day &&
                                  monthInt >= dtTmp.Month && Convert.ToInt32(result[3]) >= dtTmp.Year))
                             {
                                 ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref,

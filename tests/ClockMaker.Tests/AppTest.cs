@@ -59,6 +59,7 @@ namespace ClockMaker.Tests
                 Console.SetOut(console);
             }
             Assert.DoesNotContain("app error", output.ToString());
+            Assert.DoesNotContain("nothing on screen shows", output.ToString());
             return output.ToString();
         }
 

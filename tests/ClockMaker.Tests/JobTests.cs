@@ -33,7 +33,10 @@ namespace ClockMaker.Tests
         [Fact]
         public void Job3_CheckingTheCity()
         {
-            Assert.Contains("toast: \"Error! Check entered location!\"", Do("add", "tap Set City"));
+            var output = Do("add", "tap Set City", "screen");
+            Assert.Contains("nothing happens", output);
+            Assert.DoesNotContain("toast", output);
+            Assert.Contains("\"Set City\" disabled", output);
             Assert.Contains("toast: \"Unable to process at this moment!!!\"", Do("type Atlantis", "key enter"));
             var screen = Do("type Par", "pick 1", "screen");
             Assert.Contains("\"Location : France\"", screen);
@@ -140,7 +143,7 @@ namespace ClockMaker.Tests
         {
             PlaceWithCity();
             OpenEditor();
-            Do("tap +", "tap 10h", "tap ✔", "tap V", "tap ≡", "tap 1");
+            Do("tap +", "tap " + MyWidget.GetStrFromHour(DateTime.Now.Hour, 0).Split(' ')[0] + "h", "tap ✔", "tap V", "tap ≡", "tap 1");
             Do("tap RGB", "seek 1 0", "tap Ʌ", "tap Size", "seek 1 90", "tap Ʌ", "tap Bold", "tap Lang", "pick 2", "tap circle", "seek 1 50");
             var e = Element(1);
             Assert.Equal((0, 255, 255), (e.Red, e.Green, e.Blue));
@@ -173,7 +176,7 @@ namespace ClockMaker.Tests
             Assert.Contains("widget 1 redrawn", output);
             Assert.Equal((540, 201), (Saved()[0].LeftMargin, Saved()[0].TopMargin));
             OpenEditor();
-            Assert.Contains("toast: \"Nothing to save\"", Do("tap ≡", "tap 0", "tap ✖", "tap V", "tap Save"));
+            Assert.Contains("toast: \"Nothing to save\"", Do("tap ≡", "tap 0", "tap ✖", "tap Save"));
             Do("back");
             OpenEditor();
             Assert.Contains("locked", Do("hold Save", "widgets"));
