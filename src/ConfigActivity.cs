@@ -821,11 +821,11 @@ namespace ClockMaker
             try
             {
                 ConfigActivity mStrAutoCompleteGoogleApi = this;
-                // The field text is appended to the query as typed, followed by the key parameter.
+                // The field text is appended to the query escaped, followed by the key parameter.
                 _autoCompleteOptions =
                     await
                         mStrAutoCompleteGoogleApi.FnDownloadString(StrAutoCompleteGoogleApi +
-                                                                   _txtLocation.Text + "&key=" +
+                                                                   System.Uri.EscapeDataString(_txtLocation.Text) + "&key=" +
                                                                    StrGoogleApiKey);
 
                 Console.WriteLine(_autoCompleteOptions);
@@ -905,8 +905,8 @@ namespace ClockMaker
             try
             {
                 var x = 0;
-                // Up to 50 downloads are tried while the report stays stale; a download failure
-                // stops at once.
+                // Up to 50 downloads are tried while the report stays stale or the body parses to
+                // nothing; a download failure stops at once.
                 const int iMaxTry = 50;
                 do
                 {
@@ -915,20 +915,21 @@ namespace ClockMaker
                     RunOnUiThread(ShowProgress);
 
                     string strDownload, strMylink;
-                    strDownload = string.Format(StrYahooApi, location);
+                    // Apostrophes are dropped and the rest escaped, so the text stays one quoted value.
+                    strDownload = string.Format(StrYahooApi, System.Uri.EscapeDataString(location.Replace("'", "")));
                     strMylink = await FnDownloadString(strDownload);
 
                     DismissActivityIndicator();
                     if (strMylink != "Exception")
                     {
-                        // Assigned before the date check, so the static field holds the latest
-                        // parsed response either way.
-                        ObjYahooWeatherClass = JsonConvert.DeserializeObject<WeatherClass>(strMylink);
-                        if (ObjYahooWeatherClass != null)
+                        // The static field takes the response only once it passes the date
+                        // check, so Set City never saves a failed lookup.
+                        var weather = JsonConvert.DeserializeObject<WeatherClass>(strMylink);
+                        if (weather != null)
                         {
                             // The build date is split on spaces: token 1 is the day number, token
                             // 2 the three-letter month, and token 3 the year.
-                            var result = ObjYahooWeatherClass.Query.Results.Channel.LastBuildDate.Split(' ');
+                            var result = weather.Query.Results.Channel.LastBuildDate.Split(' ');
                             var monthInt = 0;
                             switch (result[2])
                             {
@@ -993,6 +994,7 @@ namespace ClockMaker
                                 editor.PutString(MyWidget.LocationString, location);
                                 editor.Commit();
 
+                                ObjYahooWeatherClass = weather;
                                 _btnOkey.Enabled = true;
                                 return true;
                             }
@@ -1002,9 +1004,10 @@ namespace ClockMaker
                             WriteLog("DateTime.Now.Day" + DateTime.Now.Day);
                             WriteLog(" DateTime.Now.Month" + DateTime.Now.Month);
                             WriteLog("DateTime.Now.Year" + DateTime.Now.Year);
-                            // A stale report counts as one try, and the loop downloads again.
-                            x++;
                         }
+                        // A stale report or an empty body counts as one try, and the loop
+                        // downloads again.
+                        x++;
                     }
                     else
                     {

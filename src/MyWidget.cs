@@ -27,7 +27,7 @@ namespace ClockMaker
 		public const String WidgetText_old = "widget_text_old_";
 		private static readonly String StrYahooApi = (System.Environment.GetEnvironmentVariable("CLOCKMAKER_WEATHER_URL") ?? "https://query.yahooapis.com") + "/v1/public/yql?q=select * from weather.forecast where woeid in (select woeid from geo.places(1) where text='{0}') and u='c'&format=json";
 		private const String UpdateAllWidgets = "update_all_widgets";
-		private static DateTime _dtUpd = DateTime.Now.AddMinutes(60);
+		private static DateTime _dtUpd = DateTime.Now;
 
 		private static void WriteLog(string msg)
 		{
@@ -79,6 +79,8 @@ namespace ClockMaker
 				UpdateWidget (context, appWidgetManager, widgetSettings, appWidgetId);
 			}
 			WriteLog ("OnUpdate " + Arrays.ToString (appWidgetIds));
+			// After a reboot the alarm is gone; the update the system sends then sets it again.
+			OnEnabled (context);
 			base.OnUpdate(context, appWidgetManager, appWidgetIds);
 		}
 
@@ -120,11 +122,6 @@ namespace ClockMaker
 				AppWidgetManager appWidgetManager = AppWidgetManager.GetInstance(context);
 				int[] ids = appWidgetManager.GetAppWidgetIds(thisAppWidget);
 				ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, 0);
-				foreach (int appWidgetId in ids)
-				{
-					WriteLog ("OnReceive upd = " + appWidgetId);
-					UpdateWidget (context, appWidgetManager, widgetSettings, appWidgetId);
-				}
 				if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 				{
 					var am = (AlarmManager)context.GetSystemService(Context.AlarmService);
@@ -133,6 +130,11 @@ namespace ClockMaker
 					Calendar cal = Calendar.GetInstance (Locale.Default);
 					cal.Add (CalendarField.Second, 60 - cal.Time.Seconds);
 					am.SetExact (AlarmType.Rtc, cal.TimeInMillis, pi);
+				}
+				foreach (int appWidgetId in ids)
+				{
+					WriteLog ("OnReceive upd = " + appWidgetId);
+					UpdateWidget (context, appWidgetManager, widgetSettings, appWidgetId);
 				}
 			}
 			WriteLog ("OnReceive intent.Action = " + intent.Action);
@@ -286,6 +288,10 @@ namespace ClockMaker
 						if (save.TextOnPath)
 						{
 							widthText = (save.Radius + 40 + save.Size) * 2; 
+						}
+						if (widthText < 1)
+						{
+							continue;
 						}
 						Bitmap bitmapText = Bitmap.CreateBitmap ((int)widthText, (int)widthText, Bitmap.Config.Argb8888);
 						using (Canvas canvasText = new Canvas(bitmapText))

@@ -141,14 +141,14 @@ namespace ClockMaker
             {
                 WriteLog("WidgetText != null");
 
+                BannerAd = AdWrapper.ConstructStandardBanner(_context, AdSize.SmartBanner,
+                                                             "YOUR_BANNER_AD_UNIT_ID");
+
                 if (!String.IsNullOrEmpty(Location))
                 {
                     WriteLog("Location != null");
 
                     var w = JsonSerializer.DeserializeFromString<WeatherClass>(Location);
-
-                    BannerAd = AdWrapper.ConstructStandardBanner(_context, AdSize.SmartBanner,
-                                                                 "YOUR_BANNER_AD_UNIT_ID");
 
                     MInterstitialAd = new InterstitialAd(_context) {AdUnitId = "YOUR_INTERSTITIAL_AD_UNIT_ID"};
 

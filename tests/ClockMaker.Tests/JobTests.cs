@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Host;
@@ -38,6 +40,14 @@ namespace ClockMaker.Tests
             Assert.DoesNotContain("toast", output);
             Assert.Contains("\"Set City\" disabled", output);
             Assert.Contains("toast: \"Unable to process at this moment!!!\"", Do("type Atlantis", "key enter"));
+            using (var empty = new HttpListener())
+            {
+                // The weather service answers each request with an empty body: the tries run out.
+                empty.Prefixes.Add(Weather.Url + "/v1/public/");
+                empty.Start();
+                Task.Run(() => { while (empty.IsListening) try { empty.GetContext().Response.Close(); } catch (Exception) { } });
+                Assert.Contains("toast: \"Unable to process at this moment!!!\"", Do("type Paris", "key enter"));
+            }
             var screen = Do("type Par", "pick 1", "screen");
             Assert.Contains("\"Location : France\"", screen);
             Assert.Contains("\"Region : Ile-de-France\"", screen);
@@ -60,6 +70,11 @@ namespace ClockMaker.Tests
             output = Do("add", "tap Cancel");
             Assert.Contains("result Canceled", output);
             Assert.Contains("widget 1 removed", output);
+
+            Launcher.Boot();
+            Do("add", "type Paris", "key enter", "type Atlantis", "key enter", "tap Set City");
+            Assert.Contains("Paris", Prefs.GetString(MyWidget.DeviceLocation, null));
+            Assert.Contains("\"≡\"", OpenEditor());
         }
 
         [Fact]
@@ -97,9 +112,12 @@ namespace ClockMaker.Tests
             Assert.Contains("widget 1 redrawn", Do("minute"));
             Assert.Single(Device.Alarms.Pending);
             Assert.Contains("widget 1 redrawn", Do("resize 1 300 100"));
+            // A reboot drops the alarm; the update the system then sends sets it again.
+            Device.Alarms.Pending.Clear();
             Device.Run(() => Device.SendBroadcast(new Intent(Device.AppContext, typeof(MyWidget))
                 .SetAction("android.appwidget.action.APPWIDGET_UPDATE").PutExtra("appWidgetIds", new[] { 1 })));
             Assert.Contains("widget 1 redrawn", Do("widgets"));
+            Assert.Single(Device.Alarms.Pending);
         }
 
         [Fact]
@@ -240,6 +258,10 @@ namespace ClockMaker.Tests
             Prefs.Edit().PutString(MyWidget.LocationString, "Moscow").Commit();
             Do("minute");
             Assert.Equal("-3°C", Face().Single().Text);
+            Prefs.Edit().Remove(MyWidget.DeviceLocation).Remove(MyWidget.LocationString).Commit();
+            SaveLayout(new SaveSettings { Type = 11, Addhw = 0 });
+            Do("minute");
+            Assert.Empty(Face());
         }
 
         [Fact]
