@@ -68,7 +68,7 @@ namespace ClockMaker
         // reads it.
         private string _strLocation;
         static readonly string StrAutoCompleteGoogleApi = (System.Environment.GetEnvironmentVariable("CLOCKMAKER_PLACES_URL") ?? "https://maps.googleapis.com") + "/maps/api/place/autocomplete/json?input=";
-        // Last weather response parsed by LocationSelected. Being static, it outlives this
+        // Last weather response LocationSelected accepted. Being static, it outlives this
         // activity instance, which lets a later InitializeControl prefill the labels.
         public static WeatherClass ObjYahooWeatherClass;
         private ArrayAdapter _adapter;
@@ -642,7 +642,7 @@ namespace ClockMaker
             _lblTemp.SetTextColor(Color.Black);
             _lblTemp.Gravity = GravityFlags.CenterVertical;
 
-            // If an earlier lookup in this process left a parsed response, the labels show it at
+            // If an earlier lookup in this process was accepted, the labels show it at
             // once; otherwise they show only their captions.
             if (ObjYahooWeatherClass != null)
             {
@@ -682,7 +682,7 @@ namespace ClockMaker
             _btnOkey.Click += (sender, e) =>
             {
 
-                // PrefLocationString is written by LocationSelected on success. Because it
+                // LocationString is written by LocationSelected on success. Because it
                 // persists between sessions, a value saved earlier also passes this check.
                 if (string.IsNullOrEmpty(sp.GetString(MyWidget.LocationString, null)))
                 {
