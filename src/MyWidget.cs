@@ -36,7 +36,7 @@ namespace ClockMaker
 		public override void OnAppWidgetOptionsChanged (Context context, AppWidgetManager appWidgetManager, int appWidgetId, Bundle newOptions)
 		{
 			WriteLog ("OnAppWidgetOptionsChanged");
-			ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, 0);
+			ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, FileCreationMode.Private);
 			UpdateWidget (context, appWidgetManager, widgetSettings, appWidgetId);
 			base.OnAppWidgetOptionsChanged (context, appWidgetManager, appWidgetId, newOptions);
 		}
@@ -73,7 +73,7 @@ namespace ClockMaker
 
 		public override void OnUpdate (Context context, AppWidgetManager appWidgetManager, int[] appWidgetIds)
 		{
-			ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, 0);
+			ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, FileCreationMode.Private);
 			foreach (int appWidgetId in appWidgetIds)
 			{
 				UpdateWidget (context, appWidgetManager, widgetSettings, appWidgetId);
@@ -86,7 +86,7 @@ namespace ClockMaker
 
 		public override void OnDeleted (Context context, int[] appWidgetIds)
 		{
-			ISharedPreferencesEditor prefs = context.GetSharedPreferences (WidgetPref, 0).Edit ();
+			ISharedPreferencesEditor prefs = context.GetSharedPreferences (WidgetPref, FileCreationMode.Private).Edit ();
 			foreach (int appWidgetId in appWidgetIds)
 			{
 				prefs.Remove (WidgetText + appWidgetId);
@@ -107,7 +107,7 @@ namespace ClockMaker
 			var pi = PendingIntent.GetBroadcast(context, 0, intent, 0);
 			var am = (AlarmManager)context.GetSystemService(Context.AlarmService);
 			am.Cancel(pi);
-			ISharedPreferencesEditor prefs = context.GetSharedPreferences (WidgetPref, 0).Edit ();
+			ISharedPreferencesEditor prefs = context.GetSharedPreferences (WidgetPref, FileCreationMode.Private).Edit ();
 			prefs.Remove (DeviceLocation);
 			prefs.Remove (LocationString);
 			prefs.Commit ();
@@ -121,7 +121,7 @@ namespace ClockMaker
 				ComponentName thisAppWidget = new ComponentName(context.PackageName, Class.Name);
 				AppWidgetManager appWidgetManager = AppWidgetManager.GetInstance(context);
 				int[] ids = appWidgetManager.GetAppWidgetIds(thisAppWidget);
-				ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, 0);
+				ISharedPreferences widgetSettings = context.GetSharedPreferences (WidgetPref, FileCreationMode.Private);
 				if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 				{
 					var am = (AlarmManager)context.GetSystemService(Context.AlarmService);
@@ -179,26 +179,26 @@ namespace ClockMaker
 				{
 					using (Canvas canvas = new Canvas(bitmap))
 					{
-						Typeface fontName;
+						Typeface typeface;
 						switch (save.Font)
 						{
 						case 0:
-							fontName = Typeface.Default;
+							typeface = Typeface.Default;
 							break;
 						default: 
 							try
 							{
-								fontName = Typeface.CreateFromAsset (context.Assets, "fonts/" + save.Font + ".ttf");
+								typeface = Typeface.CreateFromAsset (context.Assets, "fonts/" + save.Font + ".ttf");
 							}
 							catch (Exception)
 							{
 								try
 								{
-									fontName = Typeface.CreateFromAsset (context.Assets, "fonts/" + save.Font + ".otf");
+									typeface = Typeface.CreateFromAsset (context.Assets, "fonts/" + save.Font + ".otf");
 								}
 								catch (Exception)
 								{
-									fontName = Typeface.Default;
+									typeface = Typeface.Default;
 								}
 							}
 							break;
@@ -213,7 +213,7 @@ namespace ClockMaker
 							FakeBoldText = save.Bolt,
 							TextAlign = Paint.Align.Center
 						};
-						paintText.SetTypeface (fontName);
+						paintText.SetTypeface (typeface);
 						if (!save.PaintStyle)
 						{
 							paintText.SetStyle (Paint.Style.Fill);
@@ -228,31 +228,24 @@ namespace ClockMaker
 						switch (save.Type)
 						{
 						case 3:
-							var t = DateTime.Now;
-							var time1 = GetStrFromHour (t.Hour, save.Lang).Split (' ')[0];
-							text = time1 + ":" + GetStrFromMin (DateTime.Now.Minute, save.Lang).Split (' ')[0];
+							text = GetStrFromHour (DateTime.Now.Hour, save.Lang).Split (' ')[0] + ":" + GetStrFromMin (DateTime.Now.Minute, save.Lang).Split (' ')[0];
 							break;
 						case 4:
-							var time = DateTime.Now;
-							text = GetStrFromHour (time.Hour, save.Lang);
+							text = GetStrFromHour (DateTime.Now.Hour, save.Lang);
 							break;
 						case 5:
-							var date = DateTime.Now;
-							text = GetStrFromMin (date.Minute, save.Lang);
+							text = GetStrFromMin (DateTime.Now.Minute, save.Lang);
 							break;
 						case 6:
-							var clock = DateTime.Now;
-							text = GetStrFromHour (clock.Hour, save.Lang).Split (' ')[0];
+							text = GetStrFromHour (DateTime.Now.Hour, save.Lang).Split (' ')[0];
 							break;
 						case 7:
-							var tClock = DateTime.Now;
-							text = GetStrFromMin (tClock.Minute, save.Lang).Split (' ')[0];
+							text = GetStrFromMin (DateTime.Now.Minute, save.Lang).Split (' ')[0];
 							break;
 						case 8:
-							var tDate = DateTime.Now;
-							if (tDate.Date.Day <= 9)
+							if (DateTime.Now.Date.Day <= 9)
 							{
-								if (tDate.Date.Month <= 9)
+								if (DateTime.Now.Date.Month <= 9)
 								{
 									text = "0" + DateTime.Now.Date.Day + ".0" + DateTime.Now.Date.Month + "." + DateTime.Now.Date.Year;
 								}
@@ -263,7 +256,7 @@ namespace ClockMaker
 							}
 							else
 							{
-								if (tDate.Date.Month <= 9)
+								if (DateTime.Now.Date.Month <= 9)
 								{
 									text = DateTime.Now.Date.Day + ".0" + DateTime.Now.Date.Month + "." + DateTime.Now.Date.Year;
 								}
@@ -274,8 +267,7 @@ namespace ClockMaker
 							}
 							break;
 						case 9:
-							DateTime dayYear = DateTime.Now;
-							text = GetStrFromDays (dayYear.DayOfYear, save.Lang);
+							text = GetStrFromDays (DateTime.Now.DayOfYear, save.Lang);
 							break;
 						case 10:
 							text = (int)GetBatteryLevel (context) + "%";
@@ -306,17 +298,17 @@ namespace ClockMaker
 
 							if (save.TextOnPath)
 							{
-								Path path1 = new Path ();
-								path1.Reset ();
+								Path path = new Path ();
+								path.Reset ();
 								if (save.Direction)
 								{
-									path1.AddCircle (widthText / 2, widthText / 2, save.Radius + 40, Path.Direction.Ccw);
+									path.AddCircle (widthText / 2, widthText / 2, save.Radius + 40, Path.Direction.Ccw);
 								}
 								else
 								{
-									path1.AddCircle (widthText / 2, widthText / 2, save.Radius + 40, Path.Direction.Cw);
+									path.AddCircle (widthText / 2, widthText / 2, save.Radius + 40, Path.Direction.Cw);
 								}
-								canvasText.DrawTextOnPath (text, path1, 0f, 0f, paintText);
+								canvasText.DrawTextOnPath (text, path, 0f, 0f, paintText);
 							}
 							else
 							{
@@ -359,7 +351,7 @@ namespace ClockMaker
         public static string GetWeather(ISharedPreferences sp, bool forceRead = false)
         {
             String locationJson = sp.GetString(LocationString, null);
-            bool matchDevice = false;
+            bool connectFailed = false;
             if (!String.IsNullOrEmpty(locationJson))
             {
                 if (DateTime.Compare(_dtUpd, DateTime.Now) <= 0 || forceRead)
@@ -375,50 +367,50 @@ namespace ClockMaker
                             var res = JsonConvert.DeserializeObject<WeatherClass>(resJson);
                             WriteLog("date " + DateTime.Now.DayOfWeek);
                             WriteLog("res.Query " + res.Query.Results.Channel.LastBuildDate);
-                            var tY = res.Query.Results.Channel.LastBuildDate.Split(' ');
-                            var tMounth = 0;
-                            switch (tY[2])
+                            var buildDate = res.Query.Results.Channel.LastBuildDate.Split(' ');
+                            var month = 0;
+                            switch (buildDate[2])
                             {
                                 case "Jan":
-                                    tMounth = 1;
+                                    month = 1;
                                     break;
                                 case "Feb":
-                                    tMounth = 2;
+                                    month = 2;
                                     break;
                                 case "Mar":
-                                    tMounth = 3;
+                                    month = 3;
                                     break;
                                 case "Apr":
-                                    tMounth = 4;
+                                    month = 4;
                                     break;
                                 case "May":
-                                    tMounth = 5;
+                                    month = 5;
                                     break;
                                 case "Jun":
-                                    tMounth = 6;
+                                    month = 6;
                                     break;
                                 case "Jul":
-                                    tMounth = 7;
+                                    month = 7;
                                     break;
                                 case "Aug":
-                                    tMounth = 8;
+                                    month = 8;
                                     break;
                                 case "Sep":
-                                    tMounth = 9;
+                                    month = 9;
                                     break;
                                 case "Oct":
-                                    tMounth = 10;
+                                    month = 10;
                                     break;
                                 case "Nov":
-                                    tMounth = 11;
+                                    month = 11;
                                     break;
                                 case "Dec":
-                                    tMounth = 12;
+                                    month = 12;
                                     break;
                             }
 
-                            if (Convert.ToInt32(tY[1]) == DateTime.Now.Day && tMounth == DateTime.Now.Month &&
-                                Convert.ToInt32(tY[3]) == DateTime.Now.Year)
+                            if (Convert.ToInt32(buildDate[1]) == DateTime.Now.Day && month == DateTime.Now.Month &&
+                                Convert.ToInt32(buildDate[3]) == DateTime.Now.Year)
                             {
                                 var tempJson = ServiceStack.Text.JsonSerializer.SerializeToString<WeatherClass>(res);
                                 _dtUpd = DateTime.Now.AddMinutes(60);
@@ -436,32 +428,32 @@ namespace ClockMaker
                             WriteLog("catch " + e);
                             if (forceRead)
                             {
-                                matchDevice = true;
+                                connectFailed = true;
                             }
                         }
                     }
-                    if (matchDevice && forceRead)
+                    if (connectFailed && forceRead)
                     {
                         return "Can't connect to server, try again!";
                     }
                 }
             }
-            var tString = sp.GetString(DeviceLocation, null);
-            if (string.IsNullOrEmpty(tString))
+            var weatherJson = sp.GetString(DeviceLocation, null);
+            if (string.IsNullOrEmpty(weatherJson))
             {
                 return "";
             }
-            var text = ServiceStack.Text.JsonSerializer.DeserializeFromString<WeatherClass>(tString);
-            WriteLog("Update " + text.Query.Results.Channel.Location.City + " " + text.Query.Results.Channel.Item.Condition.Temp + "°C");
-            return (forceRead ? "Update. " + text.Query.Results.Channel.Location.City + ": " : "") +
+            var weather = ServiceStack.Text.JsonSerializer.DeserializeFromString<WeatherClass>(weatherJson);
+            WriteLog("Update " + weather.Query.Results.Channel.Location.City + " " + weather.Query.Results.Channel.Item.Condition.Temp + "°C");
+            return (forceRead ? "Update. " + weather.Query.Results.Channel.Location.City + ": " : "") +
 
-                   (!text.Query.Results.Channel.Item.Condition.Temp.Contains("-")
-                       ? (text.Query.Results.Channel.Item.Condition.Temp.Contains("+")
-                           ? text.Query.Results.Channel.Item.Condition.Temp + "°C"
-                           : (text.Query.Results.Channel.Item.Condition.Temp == "0"
-                               ? text.Query.Results.Channel.Item.Condition.Temp + "°C"
-                               : "+" + text.Query.Results.Channel.Item.Condition.Temp + "°C"))
-                       : text.Query.Results.Channel.Item.Condition.Temp + "°C");
+                   (!weather.Query.Results.Channel.Item.Condition.Temp.Contains("-")
+                       ? (weather.Query.Results.Channel.Item.Condition.Temp.Contains("+")
+                           ? weather.Query.Results.Channel.Item.Condition.Temp + "°C"
+                           : (weather.Query.Results.Channel.Item.Condition.Temp == "0"
+                               ? weather.Query.Results.Channel.Item.Condition.Temp + "°C"
+                               : "+" + weather.Query.Results.Channel.Item.Condition.Temp + "°C"))
+                       : weather.Query.Results.Channel.Item.Condition.Temp + "°C");
         }
 
         public static string GetStrFromHour(int num, int lang)
