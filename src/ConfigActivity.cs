@@ -80,7 +80,7 @@ namespace ClockMaker
 
         // Set City button. It starts disabled, and LocationSelected enables it once a place passes
         // the date check.
-        private Button _btnOkey;
+        private Button _btnSetCity;
 
         // Layout editor. It stays null on the no-edit path and on the first-location path, which
         // is why the lifecycle handlers check it before use.
@@ -150,7 +150,7 @@ namespace ClockMaker
                         .SetTitle("Closing Clock Maker")
                         .SetMessage("Exit Clock Maker without saving?")
                         .SetPositiveButton("Yes", HandlePositiveButtonClick)
-                        .SetNegativeButton("No", HandelNegativeButtonClick)
+                        .SetNegativeButton("No", HandleNegativeButtonClick)
                         .Show();
 
                 }
@@ -198,7 +198,7 @@ namespace ClockMaker
         }
 
         // Leaves the dialog to close by itself; editing continues.
-        void HandelNegativeButtonClick(object sender, EventArgs e)
+        void HandleNegativeButtonClick(object sender, EventArgs e)
         {
         }
     
@@ -313,11 +313,10 @@ namespace ClockMaker
 
             ISharedPreferences prefs = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
             var widgetcfg = prefs.GetString(MyWidget.WidgetText + _widgetId, null);
-            // The default is true, so a widget with no stored flag opens the editor. Despite the
-            // name, the variable holds the stored CanEdit value; false takes the branch below,
-            // which never calls SetContentView.
-            var cantEdit = prefs.GetBoolean(MyWidget.WidgetCanEdit + _widgetId, true);
-            if (!cantEdit)
+            // The default is true, so a widget with no stored flag opens the editor; false takes
+            // the branch below, which never calls SetContentView.
+            var canEdit = prefs.GetBoolean(MyWidget.WidgetCanEdit + _widgetId, true);
+            if (!canEdit)
             {
                 if (!string.IsNullOrEmpty(widgetcfg))
                 {
@@ -499,9 +498,9 @@ namespace ClockMaker
         // Builds the location form, then wires typing to autocomplete and wires item clicks and
         // Enter to validating the place. Mode 2 is the first-run form, and 0 is the one opened
         // from the panel menu.
-        private void LoadLocationSettings(int id = 0)
+        private void LoadLocationSettings(int mode = 0)
         {
-            InitializeControl(id);
+            InitializeControl(mode);
             //text change event of autocomplete control
             _txtLocation.TextChanged += async delegate
             {
@@ -548,34 +547,34 @@ namespace ClockMaker
         // Adds a form panel under the root with rows 80*Scale high. The rows are: title (row 0),
         // location field (1), country (2), region (3), city (4), temperature (5), Set City (6),
         // and in mode 2, Cancel (7).
-        private void InitializeControl(int id = 0)
+        private void InitializeControl(int mode = 0)
         {
             if (!IsConnected())
             {
                 Toast.MakeText(this, "Please open internet connection!!!", ToastLength.Short).Show();
             }
-            RelativeLayout rllayLayout = new RelativeLayout(this);
+            RelativeLayout rlForm = new RelativeLayout(this);
 
             // Mode 2 needs one extra row for the Cancel button.
-            int height = 7;
-            if (id == 2)
-                height = 8;
+            int rows = 7;
+            if (mode == 2)
+                rows = 8;
             // Example with Scale 2.0 and width 1080: the panel is 1040 wide and 7 × 160 = 1120
             // high, or 1280 in mode 2.
-            RelativeLayout.LayoutParams rlLayout = new RelativeLayout.LayoutParams(Width - Convert.ToInt32(20 * Scale),
-                height * Convert.ToInt32(80 * Scale));
+            RelativeLayout.LayoutParams lyForm = new RelativeLayout.LayoutParams(Width - Convert.ToInt32(20 * Scale),
+                rows * Convert.ToInt32(80 * Scale));
 
-            rlLayout.TopMargin = Convert.ToInt32(10 * Scale);
-            rlLayout.LeftMargin = Convert.ToInt32(10 * Scale);
-            _rlroot.AddView(rllayLayout, rlLayout);
-            rllayLayout.SetBackgroundColor(Color.Argb(255, 107, 155, 178));
+            lyForm.TopMargin = Convert.ToInt32(10 * Scale);
+            lyForm.LeftMargin = Convert.ToInt32(10 * Scale);
+            _rlroot.AddView(rlForm, lyForm);
+            rlForm.SetBackgroundColor(Color.Argb(255, 107, 155, 178));
             TextView lblWeatherSettings = new TextView(this);
             RelativeLayout.LayoutParams lyWeatherSettings = new RelativeLayout.LayoutParams(
                Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
          lyWeatherSettings.TopMargin = 0;
             lyWeatherSettings.LeftMargin = Convert.ToInt32(10 * Scale);
 
-            rllayLayout.AddView(lblWeatherSettings, lyWeatherSettings);
+            rlForm.AddView(lblWeatherSettings, lyWeatherSettings);
             lblWeatherSettings.Text = "Weather settings";
             lblWeatherSettings.SetTypeface(Typeface.DefaultBold, TypefaceStyle.Bold);
             lblWeatherSettings.TextSize = Convert.ToInt32(20*Scale);
@@ -593,7 +592,7 @@ namespace ClockMaker
                 Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
             lyTxtLocation.TopMargin = Convert.ToInt32(80 * Scale);
             lyTxtLocation.LeftMargin = Convert.ToInt32(10 * Scale);
-            rllayLayout.AddView(_txtLocation, lyTxtLocation);
+            rlForm.AddView(_txtLocation, lyTxtLocation);
 
 
 
@@ -604,9 +603,9 @@ namespace ClockMaker
 
             // The row height is rounded before multiplying, so rows stay exact multiples. Example:
             // with Scale 1.3, the row is 104 and this top margin is 208.
-            lyLblCountry.TopMargin = (int)(2 * Convert.ToInt32(80 * Scale));
+            lyLblCountry.TopMargin = 2 * Convert.ToInt32(80 * Scale);
             lyLblCountry.LeftMargin = Convert.ToInt32(10 * Scale);
-            rllayLayout.AddView(_lblCountry, lyLblCountry);
+            rlForm.AddView(_lblCountry, lyLblCountry);
             _lblCountry.TextSize = Convert.ToInt32(20 * Scale);
             _lblCountry.SetTextColor(Color.Black);
             _lblCountry.Gravity = GravityFlags.CenterVertical;
@@ -614,9 +613,9 @@ namespace ClockMaker
             RelativeLayout.LayoutParams lyLblRegion = new RelativeLayout.LayoutParams(
                Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
 
-            lyLblRegion.TopMargin = (int) (3 * Convert.ToInt32(80 * Scale));
+            lyLblRegion.TopMargin = 3 * Convert.ToInt32(80 * Scale);
             lyLblRegion.LeftMargin = Convert.ToInt32(10 * Scale);
-            rllayLayout.AddView(_lblRegion, lyLblRegion);
+            rlForm.AddView(_lblRegion, lyLblRegion);
             _lblRegion.TextSize = Convert.ToInt32(20 * Scale);
             _lblRegion.SetTextColor(Color.Black);
             _lblRegion.Gravity = GravityFlags.CenterVertical;
@@ -624,9 +623,9 @@ namespace ClockMaker
             RelativeLayout.LayoutParams lyLblCity = new RelativeLayout.LayoutParams(
                 Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
 
-            lyLblCity.TopMargin = (int) (4 * Convert.ToInt32(80 * Scale));
+            lyLblCity.TopMargin = 4 * Convert.ToInt32(80 * Scale);
             lyLblCity.LeftMargin = Convert.ToInt32(10 * Scale);
-            rllayLayout.AddView(_lblCity, lyLblCity);
+            rlForm.AddView(_lblCity, lyLblCity);
             _lblCity.TextSize = Convert.ToInt32(20 * Scale);
             _lblCity.SetTextColor(Color.Black);
             _lblCity.Gravity = GravityFlags.CenterVertical;
@@ -635,9 +634,9 @@ namespace ClockMaker
             RelativeLayout.LayoutParams lyLblTemp = new RelativeLayout.LayoutParams(
                 Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
 
-            lyLblTemp.TopMargin = (int)(5 * Convert.ToInt32(80 * Scale));
+            lyLblTemp.TopMargin = 5 * Convert.ToInt32(80 * Scale);
             lyLblTemp.LeftMargin = Convert.ToInt32(10 * Scale);
-            rllayLayout.AddView(_lblTemp, lyLblTemp);
+            rlForm.AddView(_lblTemp, lyLblTemp);
             _lblTemp.TextSize = Convert.ToInt32(20 * Scale);
             _lblTemp.SetTextColor(Color.Black);
             _lblTemp.Gravity = GravityFlags.CenterVertical;
@@ -657,29 +656,29 @@ namespace ClockMaker
             }
             else
             {
-                _lblCountry.Text = string.Format("Location : ");
-                _lblRegion.Text = string.Format("Region : ");
-                _lblCity.Text = string.Format("City : ");
-                _lblTemp.Text = string.Format("Temperature : ");
+                _lblCountry.Text = "Location : ";
+                _lblRegion.Text = "Region : ";
+                _lblCity.Text = "City : ";
+                _lblTemp.Text = "Temperature : ";
             }
 
-            _btnOkey = new Button(this)
+            _btnSetCity = new Button(this)
             {
                 Enabled = false
             };
 
-            RelativeLayout.LayoutParams lyBtnOkay = new RelativeLayout.LayoutParams(
+            RelativeLayout.LayoutParams lyBtnSetCity = new RelativeLayout.LayoutParams(
                 Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
-            lyBtnOkay.TopMargin = (int) (6 * Convert.ToInt32(80 * Scale));
-            lyBtnOkay.LeftMargin = Convert.ToInt32(10 * Scale);
-            rllayLayout.AddView(_btnOkey, lyBtnOkay);
-            _btnOkey.Text = "Set City";
-            _btnOkey.SetTypeface(Typeface.DefaultBold, TypefaceStyle.Bold);
+            lyBtnSetCity.TopMargin = 6 * Convert.ToInt32(80 * Scale);
+            lyBtnSetCity.LeftMargin = Convert.ToInt32(10 * Scale);
+            rlForm.AddView(_btnSetCity, lyBtnSetCity);
+            _btnSetCity.Text = "Set City";
+            _btnSetCity.SetTypeface(Typeface.DefaultBold, TypefaceStyle.Bold);
             // The editor is captured by the click handler, and its changes are committed at the
             // end of each successful click.
             ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
             ISharedPreferencesEditor editor = sp.Edit();
-            _btnOkey.Click += (sender, e) =>
+            _btnSetCity.Click += (sender, e) =>
             {
 
                 // LocationString is written by LocationSelected on success. Because it
@@ -692,21 +691,21 @@ namespace ClockMaker
                 }
 
                 // Removes the form so the panel, or the closing activity, is no longer covered.
-                unbindDrawables(rllayLayout);
-                _rlroot.RemoveView(rllayLayout);
-                if (id == 2)
+                unbindDrawables(rlForm);
+                _rlroot.RemoveView(rlForm);
+                if (mode == 2)
                 {
                     // A default SaveSettings is turned into a Settings and back, giving a one-item
                     // list that becomes the widget's saved layout.
-                    SaveSettings newDevice = new SaveSettings();
-                    Settings newdevice = new Settings(newDevice);
-                    List<SaveSettings> templst = new List<SaveSettings>();
-                    templst.Add(new SaveSettings(newdevice));
+                    SaveSettings defaultSave = new SaveSettings();
+                    Settings defaultSetting = new Settings(defaultSave);
+                    List<SaveSettings> layout = new List<SaveSettings>();
+                    layout.Add(new SaveSettings(defaultSetting));
                     editor.PutString(MyWidget.DeviceLocation,
                         JsonSerializer.SerializeToString(ObjYahooWeatherClass));
 
                     editor.PutString(MyWidget.WidgetText + _widgetId,
-                        JsonSerializer.SerializeToString(templst));
+                        JsonSerializer.SerializeToString(layout));
                     editor.Commit();
                     AppWidgetManager appWidgetMan = AppWidgetManager.GetInstance(this);
 
@@ -730,25 +729,25 @@ namespace ClockMaker
                 editor.Commit();
             };
             // The extra Cancel row closes the first-run form and reports Canceled for this widget.
-            if (id == 2)
+            if (mode == 2)
             {
-                Button btnOkey2 = new Button(this);
+                Button btnCancel = new Button(this);
 
-                RelativeLayout.LayoutParams lyBtnOkay2 = new RelativeLayout.LayoutParams(
+                RelativeLayout.LayoutParams lyBtnCancel = new RelativeLayout.LayoutParams(
                     Width - Convert.ToInt32(40 * Scale), Convert.ToInt32(80 * Scale));
-                lyBtnOkay2.TopMargin = (int) (7* Convert.ToInt32(80 * Scale));
-                lyBtnOkay2.LeftMargin = Convert.ToInt32(10 * Scale);
-                rllayLayout.AddView(btnOkey2, lyBtnOkay2);
-                btnOkey2.Text = "Cancel";
+                lyBtnCancel.TopMargin = 7 * Convert.ToInt32(80 * Scale);
+                lyBtnCancel.LeftMargin = Convert.ToInt32(10 * Scale);
+                rlForm.AddView(btnCancel, lyBtnCancel);
+                btnCancel.Text = "Cancel";
 
 
               
 
-                btnOkey2.Click +=
+                btnCancel.Click +=
                     (sender, e) =>
                     {
-                        unbindDrawables(rllayLayout);
-                        _rlroot.RemoveView(rllayLayout);                   
+                        unbindDrawables(rlForm);
+                        _rlroot.RemoveView(rlForm);                   
                         SetResult(Result.Canceled, _resultValue);
                         Finish();
                     };
@@ -775,10 +774,10 @@ namespace ClockMaker
             }
             catch
             {
-                _lblCountry.Text = string.Format("Location : ");
-                _lblRegion.Text = string.Format("Region : ");
-                _lblCity.Text = string.Format("City : ");
-                _lblTemp.Text = string.Format("Temperature : ");
+                _lblCountry.Text = "Location : ";
+                _lblRegion.Text = "Region : ";
+                _lblCity.Text = "City : ";
+                _lblTemp.Text = "Temperature : ";
                 Toast.MakeText(this, "Error! Check entered location!",
                     ToastLength.Short).Show();
             }
@@ -820,13 +819,12 @@ namespace ClockMaker
             }
             try
             {
-                ConfigActivity mStrAutoCompleteGoogleApi = this;
                 // The field text is appended to the query escaped, followed by the key parameter.
                 _autoCompleteOptions =
                     await
-                        mStrAutoCompleteGoogleApi.FnDownloadString(StrAutoCompleteGoogleApi +
-                                                                   System.Uri.EscapeDataString(_txtLocation.Text) + "&key=" +
-                                                                   StrGoogleApiKey);
+                        FnDownloadString(StrAutoCompleteGoogleApi +
+                                         System.Uri.EscapeDataString(_txtLocation.Text) + "&key=" +
+                                         StrGoogleApiKey);
 
                 Console.WriteLine(_autoCompleteOptions);
                 // "Exception" is the failure value returned by FnDownloadString, which has already
@@ -904,7 +902,7 @@ namespace ClockMaker
             }
             try
             {
-                var x = 0;
+                var tries = 0;
                 // Up to 50 downloads are tried while the report stays stale or the body parses to
                 // nothing; a download failure stops at once.
                 const int iMaxTry = 50;
@@ -914,24 +912,23 @@ namespace ClockMaker
                     // download.
                     RunOnUiThread(ShowProgress);
 
-                    string strDownload, strMylink;
                     // Apostrophes are dropped and the rest escaped, so the text stays one quoted value.
-                    strDownload = string.Format(StrYahooApi, System.Uri.EscapeDataString(location.Replace("'", "")));
-                    strMylink = await FnDownloadString(strDownload);
+                    var strUrl = string.Format(StrYahooApi, System.Uri.EscapeDataString(location.Replace("'", "")));
+                    var strResponse = await FnDownloadString(strUrl);
 
                     DismissActivityIndicator();
-                    if (strMylink != "Exception")
+                    if (strResponse != "Exception")
                     {
                         // The static field takes the response only once it passes the date
                         // check, so Set City never saves a failed lookup.
-                        var weather = JsonConvert.DeserializeObject<WeatherClass>(strMylink);
+                        var weather = JsonConvert.DeserializeObject<WeatherClass>(strResponse);
                         if (weather != null)
                         {
                             // The build date is split on spaces: token 1 is the day number, token
                             // 2 the three-letter month, and token 3 the year.
-                            var result = weather.Query.Results.Channel.LastBuildDate.Split(' ');
+                            var buildDate = weather.Query.Results.Channel.LastBuildDate.Split(' ');
                             var monthInt = 0;
-                            switch (result[2])
+                            switch (buildDate[2])
                             {
                                 case "Jan":
                                     monthInt = 1;
@@ -970,21 +967,20 @@ namespace ClockMaker
                                     monthInt = 12;
                                     break;
                             }
-                            // Before 02:00, dtTmp is two hours earlier, which reaches back into
-                            // the previous day.
-                            var dtTmp = new DateTime();
+                            // Before 02:00, twoHoursAgo reaches back into the previous day.
+                            var twoHoursAgo = new DateTime();
                             if (DateTime.Now.Hour < 2)
                             {
-                                dtTmp = DateTime.Now.AddMinutes(-120);
-                                WriteLog("dtTmp" + dtTmp);
+                                twoHoursAgo = DateTime.Now.AddMinutes(-120);
+                                WriteLog("twoHoursAgo" + twoHoursAgo);
                             }
-                            // Today's date passes. Before 02:00, a date not before dtTmp's
-                            // day, month and year also passes. Example: at 01:30, dtTmp is 23:30
+                            // Today's date passes. Before 02:00, a date not before twoHoursAgo's
+                            // day, month and year also passes. Example: at 01:30, twoHoursAgo is 23:30
                             // of the previous day, so a report built that day is accepted.
-                            if ((Convert.ToInt32(result[1]) == DateTime.Now.Day &&
-                                 monthInt == DateTime.Now.Month && Convert.ToInt32(result[3]) == DateTime.Now.Year) ||
-                                (DateTime.Now.Hour < 2 && Convert.ToInt32(result[1]) >= dtTmp.Day &&
-                                 monthInt >= dtTmp.Month && Convert.ToInt32(result[3]) >= dtTmp.Year))
+                            if ((Convert.ToInt32(buildDate[1]) == DateTime.Now.Day &&
+                                 monthInt == DateTime.Now.Month && Convert.ToInt32(buildDate[3]) == DateTime.Now.Year) ||
+                                (DateTime.Now.Hour < 2 && Convert.ToInt32(buildDate[1]) >= twoHoursAgo.Day &&
+                                 monthInt >= twoHoursAgo.Month && Convert.ToInt32(buildDate[3]) >= twoHoursAgo.Year))
                             {
                                 ISharedPreferences sp = GetSharedPreferences(MyWidget.WidgetPref,
                                     FileCreationMode.Private);
@@ -995,26 +991,26 @@ namespace ClockMaker
                                 editor.Commit();
 
                                 ObjYahooWeatherClass = weather;
-                                _btnOkey.Enabled = true;
+                                _btnSetCity.Enabled = true;
                                 return true;
                             }
-                            WriteLog("result[1]" + result[1]);
+                            WriteLog("buildDate[1]" + buildDate[1]);
                             WriteLog("monthInt" + monthInt);
-                            WriteLog("result[3]" + result[3]);
+                            WriteLog("buildDate[3]" + buildDate[3]);
                             WriteLog("DateTime.Now.Day" + DateTime.Now.Day);
                             WriteLog(" DateTime.Now.Month" + DateTime.Now.Month);
                             WriteLog("DateTime.Now.Year" + DateTime.Now.Year);
                         }
                         // A stale report or an empty body counts as one try, and the loop
                         // downloads again.
-                        x++;
+                        tries++;
                     }
                     else
                     {
                         RunOnUiThread(ShowServerError);
                         return false;
                     }
-                } while (x < iMaxTry);
+                } while (tries < iMaxTry);
                 // After 50 stale reports, the throw sends control to the catch below.
                 throw new System.Exception();
             }
@@ -1031,21 +1027,20 @@ namespace ClockMaker
         // shows a toast, and returns "Exception", which callers compare against.
         private async Task<string> FnDownloadString(string strUri)
         {
-            string strAutoCompleteOptions;
-            using (var mWc = new WebClient())
+            string strDownloaded;
+            using (var webClient = new WebClient())
                 try
                 {
-                    var result = await mWc.DownloadStringTaskAsync(new System.Uri(strUri));
-                    strAutoCompleteOptions = result;
+                    strDownloaded = await webClient.DownloadStringTaskAsync(new System.Uri(strUri));
                 }
                 catch
                 {
-                    strAutoCompleteOptions = "Exception";
+                    strDownloaded = "Exception";
                     DismissActivityIndicator();
                     RunOnUiThread(ShowConnectError);
                 }
 
-            return strAutoCompleteOptions;
+            return strDownloaded;
         }
 
         #endregion
