@@ -14,8 +14,7 @@ namespace ClockMaker
     {
         public static AdView ConstructStandardBanner(Context con, AdSize adsize, string unitId)
         {
-            AdView ad = new AdView(con) { AdSize = adsize, AdUnitId = unitId };
-            return ad;
+            return new AdView(con) { AdSize = adsize, AdUnitId = unitId };
         }
 
         public static AdView CustomBuild(this AdView ad, Android.Locations.Location location)

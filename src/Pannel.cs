@@ -362,7 +362,7 @@ namespace ClockMaker
                 foreach (var item in Settings)
                 {
                     item.DisplayText(_context, rlroot, 355, true);
-                    item.Iv1.SetOnTouchListener(this);
+                    item.Image.SetOnTouchListener(this);
                 }
 
                 DisplayButton();
@@ -710,7 +710,7 @@ namespace ClockMaker
                     }
                     var item1 = new Settings(_context, _rlroot, strHour.Split(' ')[0] + ":" + strMinute.Split(' ')[0],
                                              tag, 3, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this);
+                    item1.Image.SetOnTouchListener(this);
                     Settings.Add(item1);
                     Ivplus.PerformClick();
                     Ivmenu.PerformClick();
@@ -737,7 +737,7 @@ namespace ClockMaker
                         }
                     }
                     var item1 = new Settings(_context, _rlroot, strHour, tag, 4, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this); 
+                    item1.Image.SetOnTouchListener(this); 
                     
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -765,7 +765,7 @@ namespace ClockMaker
                         }
                     }
                     var item1 = new Settings(_context, _rlroot, strMinute, tag, 5, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this); 
+                    item1.Image.SetOnTouchListener(this); 
                     
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -793,7 +793,7 @@ namespace ClockMaker
                         }
                     }
                     var item1 = new Settings(_context, _rlroot, strHour.Split(' ')[0], tag, 6, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this); 
+                    item1.Image.SetOnTouchListener(this); 
 
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -821,7 +821,7 @@ namespace ClockMaker
                         }
                     }
                     var item1 = new Settings(_context, _rlroot, strMinute.Split(' ')[0], tag, 7, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this); 
+                    item1.Image.SetOnTouchListener(this); 
 
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -851,7 +851,7 @@ namespace ClockMaker
                     var item1 = new Settings(_context, _rlroot,
                                              DateTime.Now.Date.Day + "." + DateTime.Now.Date.Month + "." +
                                              DateTime.Now.Date.Year, tag, 8, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this);
+                    item1.Image.SetOnTouchListener(this);
 
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -880,7 +880,7 @@ namespace ClockMaker
                     }
                     var item1 = new Settings(_context, _rlroot, MyWidget.GetStrFromDays(DateTime.Now.DayOfYear, _posLang),
                                              tag, 9, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this); 
+                    item1.Image.SetOnTouchListener(this); 
 
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -908,7 +908,7 @@ namespace ClockMaker
                         }
                     }
                     var item1 = new Settings(_context, _rlroot, strBattery + "%", tag, 10, _posLang, LastSetting);
-                    item1.Iv1.SetOnTouchListener(this); 
+                    item1.Image.SetOnTouchListener(this); 
 
                     Settings.Add(item1);
                     Ivplus.PerformClick();
@@ -938,7 +938,7 @@ namespace ClockMaker
                             }
                         }
                         var item1 = new Settings(_context, _rlroot,_strWeather, tag, 11, _posLang, LastSetting);
-                        item1.Iv1.SetOnTouchListener(this); 
+                        item1.Image.SetOnTouchListener(this); 
 
                         Settings.Add(item1);
                         Ivplus.PerformClick();
@@ -1665,8 +1665,8 @@ namespace ClockMaker
                             {
                                 if (ConfigActivity.SelectedTag == settings.Tag)
                                 {
-                                    settings.Iv1.SetImageBitmap(null);
-                                    rlpannel1.RemoveView(settings.Iv1);
+                                    settings.Image.SetImageBitmap(null);
+                                    rlpannel1.RemoveView(settings.Image);
                                     settings.Dispose();
                                     del = true;
                                     break;

@@ -37,7 +37,7 @@ namespace ClockMaker
         public bool TextOnPath { get; set; }
         public bool Direction { get; set; }
         public int Radius { get; set; }
-        public ImageView Iv1;
+        public ImageView Image;
         public Settings()
         {
             Bolt = true;
@@ -197,31 +197,31 @@ namespace ClockMaker
                 paint.StrokeWidth = StrokeWidth;
             }
 
-            int balfw = (int)(paint.MeasureText(Text))+Addhw;
-            int balf = balfw;
+            int bitmapWidth = (int)(paint.MeasureText(Text))+Addhw;
+            int bitmapHeight = bitmapWidth;
             if (TextOnPath)
             {
-                balfw = (Radius + 40 + Size) * 2;
-                balf = balfw;
+                bitmapWidth = (Radius + 40 + Size) * 2;
+                bitmapHeight = bitmapWidth;
             }
 
-            if (Iv1 == null)
+            if (Image == null)
             {
-                Iv1 = new ImageView(context);
-                Iv1.Tag = Tag;
-                RelativeLayout.LayoutParams para = new RelativeLayout.LayoutParams(-2, -2);
+                Image = new ImageView(context);
+                Image.Tag = Tag;
+                RelativeLayout.LayoutParams para = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 if (Y == -64206)
                 {
-                    Y = balf / 2;
+                    Y = bitmapHeight / 2;
                     X = ConfigActivity.Width / 2;
                 }
-                para.LeftMargin = X - balfw / 2;
-                para.RightMargin = ConfigActivity.Width - X - balfw / 2;
-                para.TopMargin = Y - balf / 2;
-                para.BottomMargin = ConfigActivity.Height - Y - balf / 2;
-                rlroot.AddView(Iv1, para);
+                para.LeftMargin = X - bitmapWidth / 2;
+                para.RightMargin = ConfigActivity.Width - X - bitmapWidth / 2;
+                para.TopMargin = Y - bitmapHeight / 2;
+                para.BottomMargin = ConfigActivity.Height - Y - bitmapHeight / 2;
+                rlroot.AddView(Image, para);
             }
-            using (Bitmap bp = Bitmap.CreateBitmap(balfw, balf, Bitmap.Config.Argb8888))
+            using (Bitmap bp = Bitmap.CreateBitmap(bitmapWidth, bitmapHeight, Bitmap.Config.Argb8888))
             {
                 using (Canvas canvas = new Canvas (bp))
                 {
@@ -229,8 +229,8 @@ namespace ClockMaker
                     Camera camera = new Camera ();
                     camera.Rotate (XAngle, YAngle, ZAngle);
                     camera.GetMatrix (mtx);
-                    mtx.PreTranslate (-(balfw / 2), -(balf / 2));
-                    mtx.PostTranslate (balfw / 2, balf / 2);
+                    mtx.PreTranslate (-(bitmapWidth / 2), -(bitmapHeight / 2));
+                    mtx.PostTranslate (bitmapWidth / 2, bitmapHeight / 2);
                     canvas.Concat (mtx);
 
                     if (TextOnPath)
@@ -239,11 +239,11 @@ namespace ClockMaker
                         path.Reset ();
                         if (Direction)
                         {
-                            path.AddCircle (balfw / 2, balf / 2, Radius + 40, Android.Graphics.Path.Direction.Ccw);
+                            path.AddCircle (bitmapWidth / 2, bitmapHeight / 2, Radius + 40, Android.Graphics.Path.Direction.Ccw);
                         }
                         else
                         {
-                            path.AddCircle (balfw / 2, balf / 2, Radius + 40, Android.Graphics.Path.Direction.Cw);
+                            path.AddCircle (bitmapWidth / 2, bitmapHeight / 2, Radius + 40, Android.Graphics.Path.Direction.Cw);
                         }
 
                         Paint p = new Paint ();
@@ -252,13 +252,13 @@ namespace ClockMaker
                         p.Color = Color.White;
                         p.SetStyle (Paint.Style.Stroke);
                         p.StrokeWidth = 1;
-                        canvas.DrawCircle (balfw / 2, balf / 2, Radius + 40, p);
+                        canvas.DrawCircle (bitmapWidth / 2, bitmapHeight / 2, Radius + 40, p);
                         canvas.DrawTextOnPath (Text, path, 0, 0, paint);
                     }
                     else
                     {
-                        int baseline = (int)((balf / 2) - (paint.Descent () + paint.Ascent ()) / 2);
-                        canvas.DrawText (Text, balfw / 2, baseline, paint);
+                        int baseline = (int)((bitmapHeight / 2) - (paint.Descent () + paint.Ascent ()) / 2);
+                        canvas.DrawText (Text, bitmapWidth / 2, baseline, paint);
                     }
                 }
                 using (Canvas canvas2 = new Canvas (bp))
@@ -273,25 +273,25 @@ namespace ClockMaker
                         paint2.TextSize = Size;
                         paint2.FakeBoldText = true;
                         paint2.TextAlign = Paint.Align.Center;
-                        int baseline = (int)((balf / 2) - (paint2.Descent () + paint2.Ascent ()) / 2);
-                        canvas2.DrawText (Tag.ToString (), balfw / 2, baseline, paint2);
+                        int baseline = (int)((bitmapHeight / 2) - (paint2.Descent () + paint2.Ascent ()) / 2);
+                        canvas2.DrawText (Tag.ToString (), bitmapWidth / 2, baseline, paint2);
 
                         paint2.Color = Color.Yellow;
                         paint2.SetStyle (Paint.Style.Stroke);
-                        canvas2.DrawText (Tag.ToString (), balfw / 2, baseline, paint2);
+                        canvas2.DrawText (Tag.ToString (), bitmapWidth / 2, baseline, paint2);
                     }
                 }
 
-                Iv1.SetImageBitmap (null);
-                Iv1.SetImageBitmap (bp);
+                Image.SetImageBitmap (null);
+                Image.SetImageBitmap (bp);
             }
 
-            RelativeLayout.LayoutParams paras = (RelativeLayout.LayoutParams)(Iv1.LayoutParameters);
-            paras.LeftMargin = X - balfw / 2;
-            paras.RightMargin = ConfigActivity.Width - X - balfw / 2;
-            paras.TopMargin = Y - balf / 2;
-            paras.BottomMargin = ConfigActivity.Height - Y - balf / 2;
-            Iv1.LayoutParameters = paras;
+            RelativeLayout.LayoutParams paras = (RelativeLayout.LayoutParams)(Image.LayoutParameters);
+            paras.LeftMargin = X - bitmapWidth / 2;
+            paras.RightMargin = ConfigActivity.Width - X - bitmapWidth / 2;
+            paras.TopMargin = Y - bitmapHeight / 2;
+            paras.BottomMargin = ConfigActivity.Height - Y - bitmapHeight / 2;
+            Image.LayoutParameters = paras;
         }
 
         public bool Is_new()
