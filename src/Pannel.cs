@@ -10,7 +10,6 @@ using Android.Net;
 using Android.Views;
 using Android.Widget;
 using Android.Locations;
-using Type = Android.Graphics.Typeface;
 // json
 using ServiceStack.Text;
 using Uri = Android.Net.Uri;
@@ -20,8 +19,8 @@ namespace ClockMaker
     class Pannel : Java.Lang.Object, View.IOnTouchListener
     {
         LinearLayout layout;
-        ScrollView Sw { get; set; }
-        ScrollView Sw1 { get; set; }
+        ScrollView SwNumbers { get; set; }
+        ScrollView SwElements { get; set; }
         readonly RelativeLayout _rlroot;
         readonly Context _context;
         public List<Settings> Settings;
@@ -130,9 +129,9 @@ namespace ClockMaker
                 BtnOk.PerformClick();
             };
 
-            var sp = _context.GetSharedPreferences("widget_pref", FileCreationMode.Private);
-            WidgetText = sp.GetString("widget_text_" + widgetId, null);
-            Location = sp.GetString("device_location", null);
+            var sp = _context.GetSharedPreferences(MyWidget.WidgetPref, FileCreationMode.Private);
+            WidgetText = sp.GetString(MyWidget.WidgetText + widgetId, null);
+            Location = sp.GetString(MyWidget.DeviceLocation, null);
             
             WriteLog("1 _pannel");
             
@@ -184,8 +183,8 @@ namespace ClockMaker
                 WriteLog("2 _pannel");
 
                 String[] widgetLang = new string[] { "English", "Русский", "Deutsch" };
-                var adapterSpiner = new ArrayAdapter<String>(_context, Android.Resource.Layout.SimpleSpinnerItem, widgetLang);
-                adapterSpiner.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
+                var adapterSpinner = new ArrayAdapter<String>(_context, Android.Resource.Layout.SimpleSpinnerItem, widgetLang);
+                adapterSpinner.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
 
                 _spinner = new Spinner(_context);
                 var par0 = new RelativeLayout.LayoutParams(1, 1)
@@ -194,7 +193,7 @@ namespace ClockMaker
                                    LeftMargin = 0
                                };
                 _rlroot.AddView(_spinner, par0);
-                _spinner.Adapter = adapterSpiner;
+                _spinner.Adapter = adapterSpinner;
 
                 var curLocale = Java.Util.Locale.Default;
                 var lang = curLocale.DisplayLanguage;
@@ -241,7 +240,7 @@ namespace ClockMaker
 
                 WriteLog("3 _pannel");
 
-                var iv = new ImageView(_context);
+                var ivFrame = new ImageView(_context);
 
                 if (rect != null)
                 {
@@ -250,7 +249,7 @@ namespace ClockMaker
                                        TopMargin = rect.Top - MyWidget.GetStatusBarHeight(_context),
                                        LeftMargin = rect.Left
                                    };
-                    _rlroot.AddView(iv, par1);
+                    _rlroot.AddView(ivFrame, par1);
 
                     using (var bm = Android.Graphics.Bitmap.CreateBitmap(rect.Right - rect.Left, rect.Bottom - rect.Top,
                                                                          Bitmap.Config.Argb8888))
@@ -268,7 +267,7 @@ namespace ClockMaker
                         paint.Color = Android.Graphics.Color.Black;
                         var r1 = new Android.Graphics.Rect { Left = 1, Top = 1, Right = rect.Right - rect.Left - 1, Bottom = rect.Bottom - rect.Top - 1 };
                         c.DrawRect(r1, paint);
-                        iv.SetImageBitmap(bm);
+                        ivFrame.SetImageBitmap(bm);
                     }
                 }
 
@@ -355,8 +354,8 @@ namespace ClockMaker
                 }
 
                 var spEdit = sp.Edit();
-                spEdit.PutString("widget_text_old_" + widgetId, sp.GetString("widget_text_" + widgetId, null));
-                spEdit.Remove("widget_text_" + widgetId);
+                spEdit.PutString(MyWidget.WidgetText_old + widgetId, sp.GetString(MyWidget.WidgetText + widgetId, null));
+                spEdit.Remove(MyWidget.WidgetText + widgetId);
                 spEdit.Commit();
 
                 foreach (var item in Settings)
@@ -365,10 +364,10 @@ namespace ClockMaker
                     item.Image.SetOnTouchListener(this);
                 }
 
-                DisplayButton();
-                DisplayButton2();
-                DisplayPannel2();
-                Sw1.Visibility = ViewStates.Gone;
+                DisplayMenuButton();
+                DisplayPlusButton();
+                DisplayElementsPannel();
+                SwElements.Visibility = ViewStates.Gone;
                 BtnOk.Visibility = ViewStates.Visible;
                 BtnOk.BringToFront();
 
@@ -401,11 +400,11 @@ namespace ClockMaker
                 _rlroot.AddView(rlFaQ, par2);
                 rlFaQ.SetBackgroundColor(Android.Graphics.Color.Argb(200, 0, 0, 0));
                 var txtMenu = new TextView(_context);
-                var ivMenushka = new ImageView(_context);
+                var ivFaqMenu = new ImageView(_context);
                 int numClicks = 0;
-                var ivSaveushka = new ImageView(_context);
+                var ivFaqSave = new ImageView(_context);
                 var txtSave = new TextView(_context);
-                var txt2 = new TextView(_context);
+                var txtResize = new TextView(_context);
                 rlFaQ.Click += (sender, e) =>
                 {
                     switch (numClicks)
@@ -423,7 +422,7 @@ namespace ClockMaker
                             {
                                 txtMenu.Text = "Long press to change location";
                             }
-                            var parrr1 = new RelativeLayout.LayoutParams(ConfigActivity.Width * 2 / 3,
+                            var parTxtMenu = new RelativeLayout.LayoutParams(ConfigActivity.Width * 2 / 3,
                                                                          ConfigActivity.Width)
                                            {
                                                TopMargin = ConfigActivity.Height - Convert.ToInt32(100 * Scale) - ConfigActivity.Width,
@@ -431,20 +430,20 @@ namespace ClockMaker
                                                LeftMargin = 0
                                            };
 
-                            rlFaQ.AddView(txtMenu, parrr1);
+                            rlFaQ.AddView(txtMenu, parTxtMenu);
                             var par7 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                             {
                                 TopMargin = ConfigActivity.Height - Convert.ToInt32(100*Scale),
                                 LeftMargin = Convert.ToInt32(10*Scale)
                             };
-                            rlFaQ.AddView(ivMenushka, par7);
-                            SetIvBitmapCircleText(ivMenushka, "≡", 50, false, false, true);
+                            rlFaQ.AddView(ivFaqMenu, par7);
+                            SetIvBitmapCircleText(ivFaqMenu, "≡", 50, false, false, true);
                             numClicks++;
                             break;
 
                         case 1:
                             txtMenu.Visibility = ViewStates.Gone;
-                            ivMenushka.Visibility = ViewStates.Gone;
+                            ivFaqMenu.Visibility = ViewStates.Gone;
                             txtSave.SetTypeface(Typeface.Default, TypefaceStyle.Normal);
                             txtSave.TextSize = 30;
                             txtSave.Gravity = GravityFlags.Center;
@@ -457,7 +456,7 @@ namespace ClockMaker
                             {
                                 txtSave.Text = "Long press to make the widget not editable";
                             }
-                            var parrr2 = new RelativeLayout.LayoutParams(ConfigActivity.Width * 2 / 3,
+                            var parTxtSave = new RelativeLayout.LayoutParams(ConfigActivity.Width * 2 / 3,
                                                                          ConfigActivity.Width)
                                            {
                                                TopMargin = ConfigActivity.Height - Convert.ToInt32(100 * Scale) - ConfigActivity.Width,
@@ -465,33 +464,33 @@ namespace ClockMaker
                                                LeftMargin = ConfigActivity.Width / 3 / 2
                                            };
 
-                            rlFaQ.AddView(txtSave, parrr2);
+                            rlFaQ.AddView(txtSave, parTxtSave);
 
                             var par8 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                             {
                                 TopMargin = ConfigActivity.Height - Convert.ToInt32(100*Scale),
                                 LeftMargin = ConfigActivity.Width/2 - Convert.ToInt32(40*Scale)
                             };
-                            rlFaQ.AddView(ivSaveushka, par8);
-                            SetIvBitmapCircleText(ivSaveushka, "Save", 30, false, false, true);
+                            rlFaQ.AddView(ivFaqSave, par8);
+                            SetIvBitmapCircleText(ivFaqSave, "Save", 30, false, false, true);
 
                             numClicks++;
                             break;
 
                         case 2:
                             txtSave.Visibility = ViewStates.Gone;
-                            ivSaveushka.Visibility = ViewStates.Gone;
-                            txt2.SetTypeface(Type.CreateFromAsset(_context.Assets,"fonts/" + 9 + ".otf"), TypefaceStyle.Normal);
-                            txt2.TextSize = 25;
-                            txt2.Gravity = GravityFlags.Center;
-                            txt2.SetTextColor(Color.White);
+                            ivFaqSave.Visibility = ViewStates.Gone;
+                            txtResize.SetTypeface(Typeface.CreateFromAsset(_context.Assets, "fonts/9.otf"), TypefaceStyle.Normal);
+                            txtResize.TextSize = 25;
+                            txtResize.Gravity = GravityFlags.Center;
+                            txtResize.SetTextColor(Color.White);
                             if(_posLang == 1)
                             {
-                                txt2.Text = "Чтобы изменить размеры виджета нужно выбрать виджет на экране длинным нажатием по нему, а затем изменить его размеры, потянув за край. Элементы выходящие за прямоуголную рамку, отображаться не будут." +
+                                txtResize.Text = "Чтобы изменить размеры виджета нужно выбрать виджет на экране длинным нажатием по нему, а затем изменить его размеры, потянув за край. Элементы выходящие за прямоуголную рамку, отображаться не будут." +
                                     Environment.NewLine + "Свойства последнего выбранного элемента наследуются новым элементом.";
                             } else
                             {
-                                txt2.Text = "To resize a widget, select the widget on the screen long press on it, and then resize it by dragging the edge. Elements beyond the rectangular frame will not be displayed." + 
+                                txtResize.Text = "To resize a widget, select the widget on the screen long press on it, and then resize it by dragging the edge. Elements beyond the rectangular frame will not be displayed." + 
                                     Environment.NewLine + "The properties of the last selected element inherited by the new element.";
                             }
                             var par23 = new RelativeLayout.LayoutParams(ConfigActivity.Width - Convert.ToInt32(20 * Scale),
@@ -500,33 +499,33 @@ namespace ClockMaker
                                 TopMargin = 0,
                                 LeftMargin = Convert.ToInt32(10 * Scale)
                             };
-                            rlFaQ.AddView(txt2, par23);
+                            rlFaQ.AddView(txtResize, par23);
                             numClicks++;
                             break;
 
                         case 3:
-                            txt2.Visibility = ViewStates.Gone;
+                            txtResize.Visibility = ViewStates.Gone;
 
                             
-                            var txt3 = new TextView(_context);
+                            var txtRating = new TextView(_context);
                             
-                            txt3.SetTypeface(Type.CreateFromAsset(_context.Assets, "fonts/" + 9 + ".otf"), TypefaceStyle.Normal);
-                            txt3.TextSize = 35;
-                            txt3.Gravity = GravityFlags.Center;
-                            txt3.SetTextColor(Color.White);
+                            txtRating.SetTypeface(Typeface.CreateFromAsset(_context.Assets, "fonts/9.otf"), TypefaceStyle.Normal);
+                            txtRating.TextSize = 35;
+                            txtRating.Gravity = GravityFlags.Center;
+                            txtRating.SetTextColor(Color.White);
                             if(_posLang == 1)
                             {
-                                txt3.Text = "Не забудьте оценить приложение! Для меня это важно!" + Environment.NewLine + "Благодарю!)))";
+                                txtRating.Text = "Не забудьте оценить приложение! Для меня это важно!" + Environment.NewLine + "Благодарю!)))";
                             } else
                             {
-                                txt3.Text = "Don't forget to leave your rating! It's important for me!" + Environment.NewLine + "Thank you!)))";
+                                txtRating.Text = "Don't forget to leave your rating! It's important for me!" + Environment.NewLine + "Thank you!)))";
                             }
                             var par9 = new RelativeLayout.LayoutParams(ConfigActivity.Width - Convert.ToInt32(20 * Scale),
                                                                          ConfigActivity.Height)
                             {
                                 TopMargin = 0, LeftMargin = Convert.ToInt32(10 * Scale)
                             };
-                            rlFaQ.AddView(txt3, par9);
+                            rlFaQ.AddView(txtRating, par9);
 
                             numClicks++;
                             break;
@@ -548,17 +547,14 @@ namespace ClockMaker
                 
                 IsFirstStep = true;
                 Settings = new List<Settings>();
-                var set = new SaveSettings();
-                var setting = new Settings(set);
-                Settings.Add(setting);
+                Settings.Add(new Settings(new SaveSettings()));
             }
         }
 
 
         static Android.Locations.Location GetMockLocation(double latitude, double longitude)
         {
-            var l = new Android.Locations.Location("gps") {Latitude = latitude, Longitude = longitude};
-            return l;
+            return new Android.Locations.Location("gps") {Latitude = latitude, Longitude = longitude};
         }
 
         private void RequestNewInterstitial(Android.Locations.Location location)
@@ -570,34 +566,34 @@ namespace ClockMaker
         public void ToFront()
         {
             layout.BringToFront();
-            Sw.BringToFront();
+            SwNumbers.BringToFront();
             Ivmenu.BringToFront();
             Ivdown.BringToFront();
             Ivplus.BringToFront();
             BtnOk.BringToFront();
         }
 
-        public void DisplayPannel2()
+        public void DisplayElementsPannel()
         {
             try
             {
                 var ivWeather = new ImageView(_context);
 
-                Sw1 = new ScrollView(_context);
-                Sw1.SetBackgroundColor(Android.Graphics.Color.Argb(150, 224, 224, 224));
+                SwElements = new ScrollView(_context);
+                SwElements.SetBackgroundColor(Android.Graphics.Color.Argb(150, 224, 224, 224));
                 var par6 = new RelativeLayout.LayoutParams(Convert.ToInt32(100 * Scale),
                                                            ConfigActivity.Height - Convert.ToInt32(120*Scale))
                                {
                                    TopMargin = 0,
                                    LeftMargin = ConfigActivity.Width - Convert.ToInt32(100 * Scale)
                                };
-                _rlroot.AddView(Sw1, par6);
-                Sw1.Visibility = ViewStates.Gone;
+                _rlroot.AddView(SwElements, par6);
+                SwElements.Visibility = ViewStates.Gone;
                 var rlpannel1 = new RelativeLayout(_context);
 
                 var par1 = new RelativeLayout.LayoutParams(Convert.ToInt32(100 * Scale),
                                                            ViewGroup.LayoutParams.WrapContent);
-                Sw1.AddView(rlpannel1, par1);
+                SwElements.AddView(rlpannel1, par1);
 
                 var strHour = MyWidget.GetStrFromHour(DateTime.Now.Hour, _posLang);
                 var strMinute = MyWidget.GetStrFromMin(DateTime.Now.Minute, _posLang);
@@ -954,7 +950,7 @@ namespace ClockMaker
 
         }
 
-        public void DisplayButton2()
+        public void DisplayPlusButton()
         {
             try
             {
@@ -978,15 +974,15 @@ namespace ClockMaker
                         }
                         Ivmenu.Visibility = ViewStates.Gone;
                         SetIvBitmapCircleText(Ivplus, "V", 50);
-                        Sw1.Visibility = ViewStates.Visible;
+                        SwElements.Visibility = ViewStates.Visible;
                         BtnOk.Visibility = ViewStates.Gone;
-                        Sw1.BringToFront();
+                        SwElements.BringToFront();
                     }
                     else
                     {
                         Ivmenu.Visibility = ViewStates.Visible;
                         SetIvBitmapCircleText(Ivplus, "+", 50);
-                        Sw1.Visibility = ViewStates.Gone;
+                        SwElements.Visibility = ViewStates.Gone;
                         BtnOk.Visibility = ViewStates.Visible;
                     }
                     clicked = !clicked;
@@ -999,20 +995,20 @@ namespace ClockMaker
             }
         }
 
-        private void DisplayPannel()
+        private void DisplayNumbersPannel()
         {
             try
             {
                 var block = false;
-                Sw = new ScrollView(_context);
-                Sw.SetBackgroundColor(Android.Graphics.Color.Argb(150, 224, 224, 224));
+                SwNumbers = new ScrollView(_context);
+                SwNumbers.SetBackgroundColor(Android.Graphics.Color.Argb(150, 224, 224, 224));
                 var par4 = new RelativeLayout.LayoutParams(Convert.ToInt32(100 * Scale),
                                                            ConfigActivity.Height - Convert.ToInt32(120*Scale))
                                {
                                    TopMargin = 0,
                                    LeftMargin = 0
                                };
-                _rlroot.AddView(Sw, par4);
+                _rlroot.AddView(SwNumbers, par4);
 
                 Ivdown = new ImageView(_context);
                 var par3 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
@@ -1029,7 +1025,7 @@ namespace ClockMaker
                     if (clicked)
                     {
                         SetIvBitmapCircleText(Ivdown, "V", 40);
-                        Sw.Visibility = ViewStates.Visible;
+                        SwNumbers.Visibility = ViewStates.Visible;
                     }
                     else if (!block)
                     {
@@ -1040,7 +1036,7 @@ namespace ClockMaker
                     else
                     {
                         SetIvBitmapCircleText(Ivdown, "Ʌ", 40);
-                        Sw.Visibility = ViewStates.Gone;
+                        SwNumbers.Visibility = ViewStates.Gone;
                         Ivmenu.Visibility = ViewStates.Gone;
                     }
                     clicked = !clicked;
@@ -1049,12 +1045,11 @@ namespace ClockMaker
     
                 var par1 = new RelativeLayout.LayoutParams(Convert.ToInt32(100 * Scale),
                                                            ViewGroup.LayoutParams.WrapContent);
-                Sw.AddView(rlpannel1, par1);
+                SwNumbers.AddView(rlpannel1, par1);
                 var listIvNumbers = new List<ImageView>();
 
                 foreach (var item in Settings)
                 {
-                    var item1 = item;
                     var iv = new ImageView(_context);
                     listIvNumbers.Add(iv);
                     var par2 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
@@ -1089,11 +1084,11 @@ namespace ClockMaker
                             item2.Visibility = ViewStates.Gone;
                         }
 
-                        ConfigActivity.SelectedTag = item1.Tag;
+                        ConfigActivity.SelectedTag = item.Tag;
 
                         foreach (var numItem in Settings)
                         {
-                            if (numItem.Tag != item1.Tag)
+                            if (numItem.Tag != item.Tag)
                                 numItem.DisplayText(_context, _rlroot, numItem.Alpha, true);
                             else
                                 numItem.DisplayText(_context, _rlroot, numItem.Alpha, false);
@@ -1104,15 +1099,15 @@ namespace ClockMaker
                         var ivlist = new List<ImageView>();
                         var ivok = new ImageView(_context);
 
-                        var iv1 = new ImageView(_context){Tag = "Alpha"};
-                        var iv2 = new ImageView(_context){Tag = "RGB"};
-                        var iv3 = new ImageView(_context){Tag = "Size"};
-                        var iv4 = new ImageView(_context){Tag = "XYZ"};
-                        var iv5 = new ImageView(_context){Tag = "Font"};
+                        var ivAlpha = new ImageView(_context){Tag = "Alpha"};
+                        var ivRgb = new ImageView(_context){Tag = "RGB"};
+                        var ivSize = new ImageView(_context){Tag = "Size"};
+                        var ivXyz = new ImageView(_context){Tag = "XYZ"};
+                        var ivFont = new ImageView(_context){Tag = "Font"};
 
-                        var ivSetBolt = new ImageView(_context){Tag = "Bold"};
+                        var ivSetBold = new ImageView(_context){Tag = "Bold"};
                         ImageView ivLanguage = null;
-                        if (item1.Type == 4 | item1.Type == 5 | item1.Type == 9)
+                        if (item.Type == 4 | item.Type == 5 | item.Type == 9)
                         {
                             ivLanguage = new ImageView(_context){Tag = "Lang"};
                         }
@@ -1120,15 +1115,15 @@ namespace ClockMaker
                         var ivDrawTextOnPath = new ImageView(_context){Tag = "circle"};
                         var ivX = new ImageView(_context){Tag = "✖"};
 
-                        ivlist.Add(iv1);
-                        ivlist.Add(iv2);
-                        ivlist.Add(iv3);
-                        ivlist.Add(iv4);
-                        ivlist.Add(iv5);
+                        ivlist.Add(ivAlpha);
+                        ivlist.Add(ivRgb);
+                        ivlist.Add(ivSize);
+                        ivlist.Add(ivXyz);
+                        ivlist.Add(ivFont);
 
-                        ivlist.Add(ivSetBolt);
+                        ivlist.Add(ivSetBold);
 
-                        if (item1.Type == 4 | item1.Type == 5 | item1.Type == 9)
+                        if (item.Type == 4 | item.Type == 5 | item.Type == 9)
                         {
                             ivlist.Add(ivLanguage);
                         }
@@ -1337,55 +1332,55 @@ namespace ClockMaker
                                             TopMargin = Convert.ToInt32((10 + buttonIndex++ * 84) * Scale),
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
-                        rlpannel1.AddView(iv1, par17);
-                        SetIvBitmapCircleText(iv1, "Alpha", 30, false, true);
+                        rlpannel1.AddView(ivAlpha, par17);
+                        SetIvBitmapCircleText(ivAlpha, "Alpha", 30, false, true);
 
                         var par18 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                                         {
                                             TopMargin = Convert.ToInt32((10 + buttonIndex++ * 84) * Scale),
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
-                        rlpannel1.AddView(iv2, par18);
-                        SetIvBitmapCircleText(iv2, "RGB", 30);
+                        rlpannel1.AddView(ivRgb, par18);
+                        SetIvBitmapCircleText(ivRgb, "RGB", 30);
 
                         var par19 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                                         {
                                             TopMargin = Convert.ToInt32((10 + buttonIndex++ * 84) * Scale),
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
-                        rlpannel1.AddView(iv3, par19);
-                        SetIvBitmapCircleText(iv3, "Size", 30);
+                        rlpannel1.AddView(ivSize, par19);
+                        SetIvBitmapCircleText(ivSize, "Size", 30);
 
                         var par20 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                                         {
                                             TopMargin = Convert.ToInt32((10 + buttonIndex++ * 84) * Scale),
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
-                        rlpannel1.AddView(iv4, par20);
-                        SetIvBitmapCircleText(iv4, "XYZ", 30, false, true);
+                        rlpannel1.AddView(ivXyz, par20);
+                        SetIvBitmapCircleText(ivXyz, "XYZ", 30, false, true);
 
                         var par21 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                                         {
                                             TopMargin = Convert.ToInt32((10 + buttonIndex++ * 84) * Scale),
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
-                        rlpannel1.AddView(iv5, par21);
-                        SetIvBitmapCircleText(iv5, "Font", 30, false, true);
+                        rlpannel1.AddView(ivFont, par21);
+                        SetIvBitmapCircleText(ivFont, "Font", 30, false, true);
 
                         var par22 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                                         {
                                             TopMargin = Convert.ToInt32((10 + buttonIndex++ * 84) * Scale),
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
-                        rlpannel1.AddView(ivSetBolt, par22);
-                        var state = false;
+                        rlpannel1.AddView(ivSetBold, par22);
+                        var bold = false;
                         foreach (var subItem in Settings.Where(subItem => ConfigActivity.SelectedTag == subItem.Tag))
                         {
-                            state = subItem.Bolt;
+                            bold = subItem.Bolt;
                         }
-                        SetIvBitmapCircleText(ivSetBolt, "Bold", 30, state);
+                        SetIvBitmapCircleText(ivSetBold, "Bold", 30, bold);
 
-                        if (item1.Type == 4 | item1.Type == 5 | item1.Type == 9)
+                        if (item.Type == 4 | item.Type == 5 | item.Type == 9)
                         {
                             var par23 = new RelativeLayout.LayoutParams(_imageHw, _imageHw)
                                             {
@@ -1405,7 +1400,7 @@ namespace ClockMaker
                         var paintStyle = false;
                         foreach (var subItem in Settings.Where(subItem => ConfigActivity.SelectedTag == subItem.Tag))
                         {
-                            paintStyle = Convert.ToBoolean(subItem.PaintStyle);
+                            paintStyle = subItem.PaintStyle;
                         }
                         SetIvBitmapCircleText(ivStyle, (string) ivStyle.Tag, 30, paintStyle, true);
 
@@ -1415,8 +1410,8 @@ namespace ClockMaker
                                             LeftMargin = Convert.ToInt32(10 * Scale)
                                         };
                         rlpannel1.AddView(ivDrawTextOnPath, par25);
-                        var TextOnPath = item1.TextOnPath;
-                        if (TextOnPath)
+                        var textOnPath = item.TextOnPath;
+                        if (textOnPath)
                         {
                             SetIvBitmapCircleText(ivDrawTextOnPath, "Off circle", 25);
                         }
@@ -1441,12 +1436,12 @@ namespace ClockMaker
                         rlpannel1.AddView(ivok, par27);
                         SetIvBitmapCircleText(ivok, "✔", 30);
 
-                        iv1.Click += ivFree_Click;
-                        iv4.Click += ivFree_Click;
-                        iv5.Click += ivFree_Click;
-                        ivStyle.Click += ivFree_Click;
+                        ivAlpha.Click += ivPro_Click;
+                        ivXyz.Click += ivPro_Click;
+                        ivFont.Click += ivPro_Click;
+                        ivStyle.Click += ivPro_Click;
 
-                        iv2.Click += (sender1, e1) =>
+                        ivRgb.Click += (sender1, e1) =>
                         {
                             Delegate_Del(sb, sb1, sb2, ref textOnPathDelegateSeted, ref alphaDelegateSeted,
                                          ref rgbDelegateSeted, ref sizeDelegateSeted, ref xyzDelegateSeted,
@@ -1489,7 +1484,7 @@ namespace ClockMaker
 
                             rgbDelegateSeted = true;
                         };
-                        iv3.Click += (sender1, e1) =>
+                        ivSize.Click += (sender1, e1) =>
                         {
                             Delegate_Del(sb, sb1, sb2, ref textOnPathDelegateSeted, ref alphaDelegateSeted,
                                          ref rgbDelegateSeted, ref sizeDelegateSeted, ref xyzDelegateSeted,
@@ -1521,7 +1516,7 @@ namespace ClockMaker
                             sb1.ProgressChanged += delegateSetSize;
                             sizeDelegateSeted = true;
                         };
-                        ivSetBolt.Click += (sender1, e1) =>
+                        ivSetBold.Click += (sender1, e1) =>
                         {
                             Delegate_Del(sb, sb1, sb2, ref textOnPathDelegateSeted, ref alphaDelegateSeted,
                                          ref rgbDelegateSeted, ref sizeDelegateSeted, ref xyzDelegateSeted,
@@ -1536,16 +1531,16 @@ namespace ClockMaker
                             tv6.Visibility = ViewStates.Gone;
                             tv7.Visibility = ViewStates.Gone;
 
-                            state = !state;
-                            SetIvBitmapCircleText(ivSetBolt, (string) ivSetBolt.Tag, 30, state);
+                            bold = !bold;
+                            SetIvBitmapCircleText(ivSetBold, (string) ivSetBold.Tag, 30, bold);
 
                             foreach (var subItem in Settings.Where(subItem => ConfigActivity.SelectedTag == subItem.Tag))
                             {
-                                subItem.Bolt = state;
+                                subItem.Bolt = bold;
                                 subItem.DisplayText(_context, _rlroot, subItem.Alpha,false);
                             }
                         };
-                        if (item1.Type == 4 | item1.Type == 5 | item1.Type == 9)
+                        if (item.Type == 4 | item.Type == 5 | item.Type == 9)
                         {
                             ivLanguage.Click += (sender1, e1) =>
                             {
@@ -1574,14 +1569,14 @@ namespace ClockMaker
                         }
                         ivDrawTextOnPath.Click += (sender1, e1) =>
                         {
-                            TextOnPath = !TextOnPath;
+                            textOnPath = !textOnPath;
                             Delegate_Del(sb, sb1, sb2, ref textOnPathDelegateSeted, ref alphaDelegateSeted,
                                          ref rgbDelegateSeted, ref sizeDelegateSeted, ref xyzDelegateSeted,
                                          ref fontDelegateSeted, ref styleDelegateSeted, delegateSetRadius,
                                          delegateSethOffset, delegateSetDirection, delegateSetRed, delegateSetGreen,
                                          delegateSetBlue, delegateSetAlpha, delegateSetSize, delegateSetX,
                                          delegateSetY, delegateSetZ, delegateSetFont, delegateSetStyle);
-                            if(TextOnPath)
+                            if(textOnPath)
                             {
                                 sb.Visibility = ViewStates.Visible;
                                 sb2.Visibility = ViewStates.Gone;
@@ -1603,7 +1598,7 @@ namespace ClockMaker
                                     {
                                         subItem.ZAngle -= 90;
                                     }
-                                    subItem.TextOnPath = TextOnPath;
+                                    subItem.TextOnPath = textOnPath;
                                     subItem.DisplayText(_context, _rlroot, subItem.Alpha, false);
                                 }
                                 if (textOnPathDelegateSeted)
@@ -1618,7 +1613,7 @@ namespace ClockMaker
                             {
                                 foreach (var subItem in Settings.Where(subItem => ConfigActivity.SelectedTag == subItem.Tag))
                                 {
-                                    subItem.TextOnPath = TextOnPath;
+                                    subItem.TextOnPath = textOnPath;
                                     subItem.ZAngle += 90;
                                     if (subItem.Direction)
                                     {
@@ -1736,7 +1731,7 @@ namespace ClockMaker
             }
         }
 
-        public void DisplayButton()
+        public void DisplayMenuButton()
         {
             try
             {
@@ -1754,7 +1749,7 @@ namespace ClockMaker
                 {
                     if (clicked)
                     {
-                        Sw.RemoveAllViews();
+                        SwNumbers.RemoveAllViews();
                         _rlroot.RemoveView(Ivdown);
 
                         foreach (var item in Settings)
@@ -1763,18 +1758,18 @@ namespace ClockMaker
                         }
                         Ivmenu.Visibility = ViewStates.Visible;
                         Ivdown.Visibility = ViewStates.Gone;
-                        Sw.Visibility = ViewStates.Gone;
+                        SwNumbers.Visibility = ViewStates.Gone;
                         Ivplus.Visibility = ViewStates.Visible;
                         BtnOk.Visibility = ViewStates.Visible;
 
                     }
                     else
                     {
-                        DisplayPannel();
+                        DisplayNumbersPannel();
                         Ivplus.Visibility = ViewStates.Gone;
                         Ivmenu.Visibility = ViewStates.Gone;
                         Ivdown.Visibility = ViewStates.Visible;
-                        Sw.Visibility = ViewStates.Visible;
+                        SwNumbers.Visibility = ViewStates.Visible;
                         BtnOk.Visibility = ViewStates.Gone;
                     }
                     clicked = !clicked;
@@ -1889,7 +1884,7 @@ namespace ClockMaker
             }
         }
 
-        void ivFree_Click(object sender, EventArgs e)
+        void ivPro_Click(object sender, EventArgs e)
         {
             ToShow = false;
             var i = new Intent(Intent.ActionView);
