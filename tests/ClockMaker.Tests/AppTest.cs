@@ -65,7 +65,7 @@ namespace ClockMaker.Tests
 
         protected static ISharedPreferences Prefs => Device.AppContext.GetSharedPreferences(MyWidget.WidgetPref, 0);
 
-        // Job 4 done: a widget placed and the city set.
+        // A widget placed and its city set.
         protected static void PlaceWithCity(string city = "Paris") => Do("add", "type " + city, "key enter", "tap Set City");
 
         // The editor opened on widget 1, the help overlay already seen.

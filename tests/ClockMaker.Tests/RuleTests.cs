@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ClockMaker.Tests
 {
-    // The rules, branches and error paths the jobs rest on.
+    // The rules, branches and error paths that UserTests' paths rest on.
     public class RuleTests : AppTest
     {
         [Fact]

@@ -9,11 +9,11 @@ using Xunit;
 
 namespace ClockMaker.Tests
 {
-    // One test a job of JOBS.md, run as a user runs it.
-    public class JobTests : AppTest
+    // One test for each thing a user does with the widget, run as a user runs it.
+    public class UserTests : AppTest
     {
         [Fact]
-        public void Job1_FirstPlacementOpensTheCityForm()
+        public void FirstPlacementOpensTheCityForm()
         {
             var screen = Do("add", "screen");
             Assert.Contains("\"Weather settings\"", screen);
@@ -25,7 +25,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job2_TypingShowsThePlacesSuggestions()
+        public void TypingShowsThePlacesSuggestions()
         {
             Assert.Contains("dropdown: 1. Paris, France  2. Parma, Italy", Do("add", "type Par", "screen"));
             Do("type Lon", "type ");
@@ -33,7 +33,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job3_CheckingTheCity()
+        public void CheckingTheCity()
         {
             var output = Do("add", "tap Set City", "screen");
             Assert.Contains("nothing happens", output);
@@ -57,7 +57,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job4_SetCityPlacesTheTime()
+        public void SetCityPlacesTheTime()
         {
             var output = Do("add", "type Paris", "key enter", "tap Set City", "widgets");
             Assert.Contains("ConfigActivity closed, result Ok", output);
@@ -78,7 +78,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job5_TheFaceDrawsEachElementType()
+        public void TheFaceDrawsEachElementType()
         {
             PlaceWithCity();
             SaveLayout(
@@ -105,7 +105,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job6_EveryMinuteTheWidgetsAreRedrawn()
+        public void EveryMinuteTheWidgetsAreRedrawn()
         {
             PlaceWithCity();
             Assert.Single(Device.Alarms.Pending);
@@ -121,7 +121,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job7_TheEditorOpensOverTheWidget()
+        public void TheEditorOpensOverTheWidget()
         {
             PlaceWithCity();
             var screen = Do("tap-widget 1", "screen");
@@ -144,7 +144,7 @@ namespace ClockMaker.Tests
             Do("screen").Split('\n').Skip(2).TakeWhile(l => l.StartsWith("  #")).ToList().FindIndex(l => l.Contains(text));
 
         [Fact]
-        public void Job8_AddingAnElement()
+        public void AddingAnElement()
         {
             PlaceWithCity();
             OpenEditor();
@@ -157,7 +157,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job9_EditingAnElement()
+        public void EditingAnElement()
         {
             PlaceWithCity();
             OpenEditor();
@@ -173,7 +173,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job10_DraggingMovesTheEditedElement()
+        public void DraggingMovesTheEditedElement()
         {
             PlaceWithCity();
             OpenEditor();
@@ -185,7 +185,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job11_SavingTheLayout()
+        public void SavingTheLayout()
         {
             PlaceWithCity();
             OpenEditor();
@@ -203,7 +203,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job12_LeavingWithoutSaving()
+        public void LeavingWithoutSaving()
         {
             PlaceWithCity();
             var layout = Prefs.GetString(MyWidget.WidgetText + 1, null);
@@ -219,7 +219,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job13_ChangingTheCityFromTheEditor()
+        public void ChangingTheCityFromTheEditor()
         {
             PlaceWithCity();
             OpenEditor();
@@ -233,7 +233,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job14_TappingALockedWidget()
+        public void TappingALockedWidget()
         {
             PlaceWithCity("Moscow");
             OpenEditor();
@@ -248,7 +248,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job15_TheTemperatureElementRefreshesHourly()
+        public void TheTemperatureElementRefreshesHourly()
         {
             PlaceWithCity("Berlin");
             SaveLayout(new SaveSettings { Type = 11 });
@@ -265,7 +265,7 @@ namespace ClockMaker.Tests
         }
 
         [Fact]
-        public void Job16_RemovingWidgets()
+        public void RemovingWidgets()
         {
             PlaceWithCity();
             Do("add");
